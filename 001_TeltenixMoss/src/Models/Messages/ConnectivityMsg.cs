@@ -1,0 +1,9 @@
+namespace Teltenix.Moss.Models.Messages
+{
+    /// <summary>
+    /// Message indiquant un changement de connectivité
+    /// </summary>
+    public class ConnectivityMsg
+    {
+    }
+}

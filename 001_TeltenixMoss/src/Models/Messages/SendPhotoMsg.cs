@@ -1,0 +1,13 @@
+namespace Teltenix.Moss.Models.Messages
+{
+    /// <summary>
+    /// Message envoyé aux Viewmodels pour savoir si une photo doit être envoyer au serveur
+    /// </summary>
+    public class SendPhotoMsg
+    {
+        /// <summary>
+        /// Le nom du fichier photo
+        /// </summary>
+        public string Filename { get; set; }
+    }
+}

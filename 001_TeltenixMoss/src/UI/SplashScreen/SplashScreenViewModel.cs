@@ -1,0 +1,41 @@
+using Teltenix.Moss.Services;
+using Teltenix.Moss.UI.Login;
+using Teltenix.Moss.UI.Patients;
+using Teltenix.Moss.Models;
+using Xamarin.Forms;
+
+namespace Teltenix.Moss.UI.SplashScreen
+{
+    public class SplashScreenViewModel : Models.ViewModelExtended
+    {
+        public override void OnAppearing()
+        {
+            base.OnAppearing();
+            LoadAsync();
+        }
+        async void LoadAsync()
+        {
+            App.CurrentContext.CurrentSoftSettings = new SoftSettings();
+            PlateSettings ps = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>("PlateSettings", null);
+            if (ps != null)
+            {
+                App.CurrentContext.CurrentPlateSettings = ps;
+            }
+            else
+            {
+                App.CurrentContext.CurrentPlateSettings = new PlateSettings();
+            }
+            User _user = await DependencyService.Get<StorageService>().LoadObject<User>("User", null);
+
+            if (_user == null)
+            {
+                await DependencyService.Get<NavigationService>().Push<LoginViewModel>(NavigationOptions.NavigationRoot);
+            }
+            else
+            {
+                App.CurrentContext.CurrentUser = _user;
+                await DependencyService.Get<NavigationService>().Push<PatientsViewModel>(NavigationOptions.NavigationRoot);
+            }
+        }
+    }
+}

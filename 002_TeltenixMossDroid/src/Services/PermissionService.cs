@@ -1,0 +1,135 @@
+using System;
+using Teltenix.Moss.Services;
+using Android.Content;
+using Android.Support.V4.Content;
+using Android.Content.PM;
+using Android.App;
+using Android.Support.V4.App;
+using System.Threading.Tasks;
+using System.Threading;
+
+namespace Teltenix.Moss.Droid.Services
+{
+	/// <summary>
+	/// Every member depends on Init having stored an Activity context; the casts to Activity throw
+	/// otherwise.
+	/// </summary>
+	public class PermissionService : IPermissionService
+	{
+		static Context _context;
+		static AutoResetEvent autoEvent;
+		static bool parametreautoEvent;
+
+
+		public static void Init(Context context)
+		{
+			_context = context;
+		}
+
+
+		public bool Camerapermission()
+		{
+			bool permissionkey = false;
+
+			if (ContextCompat.CheckSelfPermission(_context, global::Android.Manifest.Permission.Camera) ==
+				Permission.Granted)
+			{
+
+				permissionkey = true;
+
+			}
+			else
+			{
+
+				// Returns false right after asking; the dialog's answer is not awaited, so callers
+				// must check again later.
+				ActivityCompat.RequestPermissions(((Activity)_context), new String[] { global::Android.Manifest.Permission.Camera },
+				2);
+
+
+			}
+			return permissionkey;
+
+		}
+
+
+		/// <summary>
+		/// Blocks for up to 20 s until PermissionStorageOk reports the answer. A timeout or a
+		/// denial returns false.
+		/// </summary>
+		public async Task<bool> StockagePermission()
+		{
+			bool permissionkey = false;
+
+			//verifier si y a la permission
+			if (ContextCompat.CheckSelfPermission(_context, global::Android.Manifest.Permission.WriteExternalStorage) ==
+				Permission.Granted)
+			{
+
+				permissionkey = true;
+
+			}
+			else
+			{
+
+				ActivityCompat.RequestPermissions(((Activity)_context), new String[] { global::Android.Manifest.Permission.WriteExternalStorage },
+				3);
+
+
+				// Reset before the wait so an earlier answer cannot count as a grant.
+				parametreautoEvent = false;
+				autoEvent = new AutoResetEvent(false);
+				if (autoEvent.WaitOne(20000))
+				{
+				  if (parametreautoEvent==true)
+						  permissionkey = true;
+				}
+
+			}
+			return permissionkey;
+
+		}
+
+		public bool MicrophonePermission()
+		{
+			bool permissionkey = false;
+
+			if (ContextCompat.CheckSelfPermission(_context, global::Android.Manifest.Permission.RecordAudio) ==
+				Permission.Granted)
+			{
+
+				permissionkey = true;
+
+			}
+			else
+			{
+
+				ActivityCompat.RequestPermissions(((Activity)_context), new String[] { global::Android.Manifest.Permission.RecordAudio },
+				4);
+
+
+			}
+
+			return permissionkey;
+
+		}
+
+
+
+
+		/// <summary>
+		/// Receives the dialog result. It is ignored when no request has created a wait handle.
+		/// </summary>
+		public static void PermissionStorageOk(bool etatpermission)
+		{
+			if (autoEvent != null)
+			{
+				parametreautoEvent = etatpermission;
+				autoEvent.Set();
+			}
+
+		}
+
+
+	}
+}
