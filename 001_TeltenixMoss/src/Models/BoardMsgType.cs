@@ -10,6 +10,8 @@ namespace Teltenix.Moss.Models
         NoWifi,
         BadNetwork,
         SocketIssue,
-        Unknow
+        Unknow,
+        Seek,
+        Error
     }
 }

@@ -10,7 +10,7 @@ namespace Teltenix.Moss.Services
         /// </summary>
         /// <param name="filtretexte">if set to <c>true</c> [filtretexte].</param>
         /// <returns>System.String.</returns>
-        string GetSSID(bool filtretexte);
+        string GetSSID(bool filtretexte = false);
 
         /// <summary>
         ///     Forces the choice ssid.

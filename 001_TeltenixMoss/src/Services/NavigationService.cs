@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Teltenix.Moss.UI.PlateformeCommon;
 using GalaSoft.MvvmLight;
 using Teltenix.Moss.Models;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Services.NavigationService))]
 namespace Teltenix.Moss.Services
 {
 	/// <summary>

@@ -6,6 +6,7 @@ using System.Linq;
 using Xamarin.Forms;
 using System.IO;
 using System.Threading;
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Services.PatientService))]
 namespace Teltenix.Moss.Services
 {
 	/// <summary>

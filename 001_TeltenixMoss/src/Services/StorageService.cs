@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using Teltenix.Moss.Models;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Services.StorageService))]
 namespace Teltenix.Moss.Services
 {
 	public class StorageService

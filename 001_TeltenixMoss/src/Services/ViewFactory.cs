@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Services.ViewFactory))]
 namespace Teltenix.Moss.Services
 {
 	/// <summary>

@@ -10,11 +10,9 @@ using GalaSoft.MvvmLight.Messaging;
 using Teltenix.Moss.Models;
 using Teltenix.Moss.Services;
 using PCLStorage;
-using Teltenix.Moss.UI.BaseUI;
 using Teltenix.Moss.UI.MeasureDynamic;
 using Teltenix.Moss.UI.MeasureStatic;
 using Teltenix.Moss.UI.PatientDetail;
-using Teltenix.Moss.UI.WifiManager;
 using Xamarin.Forms;
 
 namespace Teltenix.Moss.UI.MeasureCarousel

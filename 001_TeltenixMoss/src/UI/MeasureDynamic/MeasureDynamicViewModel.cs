@@ -3,11 +3,7 @@ using Teltenix.Moss.Models;
 using Teltenix.Moss.Models.Messages;
 using Teltenix.Moss.Services;
 using Teltenix.Moss.UI.MeasureCarousel;
-using Teltenix.Moss.UI.Patient;
 
-using Teltenix.Moss.UI.SettingMeasure;
-using Teltenix.Moss.UI.SettingPlate;
-using Teltenix.Moss.UI.Wifi;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using SkiaSharp;

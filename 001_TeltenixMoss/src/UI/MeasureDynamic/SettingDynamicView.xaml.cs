@@ -1,8 +1,6 @@
-using Teltenix.Moss.DataQuery;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Teltenix.Moss.Controls;
-using Teltenix.Moss.ViewModels;
 
 namespace Teltenix.Moss.UI.MeasureDynamic
 {

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Teltenix.Moss.ViewModels;
 using Teltenix.Moss.Controls;
 
 namespace Teltenix.Moss.UI.MeasurePosturo

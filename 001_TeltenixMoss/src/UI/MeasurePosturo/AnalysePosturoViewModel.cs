@@ -7,12 +7,9 @@ using GalaSoft.MvvmLight.Messaging;
 using Teltenix.Moss.Helper;
 using Teltenix.Moss.Models;
 using Teltenix.Moss.Models.Messages;
-using Teltenix.Moss.Requests;
 using Teltenix.Moss.Services;
 using Teltenix.Moss.UI.ModalPhoto;
 using Teltenix.Moss.UI.ModalPhotoViewer;
-using Teltenix.Moss.UI.PrintPage;
-using Teltenix.Moss.UI.Settings;
 using Xamarin.Forms;
 
 namespace Teltenix.Moss.UI.MeasurePosturo
@@ -200,7 +197,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
                 ModalPhotoViewModel pptVM = new ModalPhotoViewModel(this.Measure.Id);
                 NavigationService navigationService = DependencyService.Get<NavigationService>();
 
-                await navigationService.PushModal(pptVM, showAnimation: true);
+                await navigationService.PushModal(pptVM, true);
             }
             WriteInitiateNewCommand(true, OpenCameraCmd);
         }
@@ -245,7 +242,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             WriteInitiateNewCommand(false, OpenPhotoCmd);
             var photoViewerVM = new ModalPhotoViewerViewModel(PhotoFile);
 
-            await DependencyService.Get<NavigationService>().PushModal(photoViewerVM, showAnimation: true);
+            await DependencyService.Get<NavigationService>().PushModal(photoViewerVM, true);
             WriteInitiateNewCommand(true, OpenPhotoCmd);
         }
 

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Teltenix.Moss.Models;
-using Teltenix.Moss.Requests;
 using Xamarin.Forms;
 using Teltenix.Moss.Services;
 using Teltenix.Moss.UI.MeasurePosturo;
@@ -13,15 +12,10 @@ using SkiaSharp.Views.Forms;
 using Newtonsoft.Json;
 using Teltenix.Moss.Models.Messages;
 using Plugin.Connectivity;
-using Teltenix.Moss.UI.Patient;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using ZXing.Net.Mobile.Forms;
 using ZXing;
-using Teltenix.Moss.UI.ListOfMeasures;
-using Teltenix.Moss.UI.PatientsList;
-using Teltenix.Moss.UI.MeasureBioimpedance;
-using Teltenix.Moss.UI.MeasureComposition;
 
 namespace Teltenix.Moss.UI.ModalPhotoViewer
 {

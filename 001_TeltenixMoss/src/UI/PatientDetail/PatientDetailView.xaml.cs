@@ -1,8 +1,5 @@
-using Teltenix.Moss.Business;
-using Teltenix.Moss.Classes;
 using Teltenix.Moss.Controls;
 using Teltenix.Moss.Helper;
-using Teltenix.Moss.Model;
 using Teltenix.Moss.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Teltenix.Moss.Controls;
-using Teltenix.Moss.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

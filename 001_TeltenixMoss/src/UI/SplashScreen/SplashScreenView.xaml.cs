@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Teltenix.Moss.Controls;
-using Teltenix.Moss.UI.Captors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
