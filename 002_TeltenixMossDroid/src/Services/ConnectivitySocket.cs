@@ -11,6 +11,7 @@ using Teltenix.Moss.Models.Messages;
 using Teltenix.Moss.Services;
 using GalaSoft.MvvmLight.Messaging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Droid.Services.ConnectivitySocket))]
 namespace Teltenix.Moss.Droid.Services
 {
     /// <summary>

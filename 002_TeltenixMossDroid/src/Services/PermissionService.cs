@@ -8,6 +8,7 @@ using Android.Support.V4.App;
 using System.Threading.Tasks;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Droid.Services.PermissionService))]
 namespace Teltenix.Moss.Droid.Services
 {
 	/// <summary>

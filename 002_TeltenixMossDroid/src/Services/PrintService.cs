@@ -6,6 +6,7 @@ using Android.Webkit;
 using Android.Print;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Droid.Services.PrintService))]
 namespace Teltenix.Moss.Droid.Services
 {
     public class PrintService : IPrintService

@@ -1,6 +1,7 @@
 using Teltenix.Moss.Services;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Droid.Services.Version_Android))]
 namespace Teltenix.Moss.Droid.Services
 {
 	 public class Version_Android : IAppVersion

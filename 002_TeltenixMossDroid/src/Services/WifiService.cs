@@ -4,6 +4,7 @@ using Teltenix.Moss.Models.Messages;
 using Teltenix.Moss.Services;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Droid.Services.WifiService))]
 namespace Teltenix.Moss.Droid.Services
 {
     public class WifiService : IWifiService
