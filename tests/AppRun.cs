@@ -18,6 +18,7 @@ namespace Teltenix.Moss.Tests
     public sealed class AppRun : IAsyncDisposable
     {
         public string Root { get; private set; }
+        System.Threading.Thread _mainLoop;
         public string DataDir => AndroidHost.DataDir;
 
         /// <param name="prepare">Runs after the stand-in is reset and before the start: store files, set Wi-Fi…</param>
@@ -37,7 +38,7 @@ namespace Teltenix.Moss.Tests
             Messenger.Reset();
             Program.EnsureLoopbackPlate();
             prepare?.Invoke(run);
-            AndroidHost.StartMainLoopThread();
+            run._mainLoop = AndroidHost.StartMainLoopThread();
             if (start)
                 await AndroidHost.RunOnMainThread(() => AndroidHost.Create(new MainActivity()));
             return run;
@@ -80,7 +81,8 @@ namespace Teltenix.Moss.Tests
         public async ValueTask DisposeAsync()
         {
             AndroidHost.Quit();
-            await Task.Delay(50);
+            // The next run's Reset must not meet this run's loop still turning.
+            await Task.Run(() => _mainLoop.Join(TimeSpan.FromSeconds(10)));
             try { Directory.Delete(Root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }

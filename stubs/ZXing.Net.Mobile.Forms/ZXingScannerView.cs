@@ -2,7 +2,8 @@
 // The camera is a folder: while IsScanning and IsAnalyzing, the view looks every 200 ms in the folder
 // named by $MOSS_CAMERA_DIR for .png/.jpg/.jpeg images, decodes each new image (or one rewritten since)
 // once with SkiaSharp and ZXing.Net (QR codes), and on a code sets Result and runs ScanResultCommand
-// with it, on the main thread.
+// with it, on the main thread. As the package's renderer, the camera stops while the view's page is off
+// screen (Disappearing) and starts again when it appears.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,11 +66,32 @@ namespace ZXing.Net.Mobile.Forms
         static void OnIsScanningChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var view = (ZXingScannerView)bindable;
-            lock (view.timerLock)
+            view.WatchPage();
+            view.Camera((bool)newValue);
+        }
+
+        void Camera(bool on)
+        {
+            lock (timerLock)
             {
-                view.timer?.Dispose();
-                view.timer = (bool)newValue ? new Timer(_ => view.Poll(), null, 0, PollMs) : null;
+                timer?.Dispose();
+                timer = on ? new Timer(_ => Poll(), null, 0, PollMs) : null;
             }
+        }
+
+        Page page;
+
+        void WatchPage()
+        {
+            if (page != null)
+                return;
+            Element e = Parent;
+            while (e != null && !(e is Page))
+                e = e.Parent;
+            if ((page = e as Page) == null)
+                return;
+            page.Disappearing += (s, a) => Camera(false);
+            page.Appearing += (s, a) => Camera(IsScanning);
         }
 
         void Poll()

@@ -62,7 +62,6 @@ namespace Teltenix.Moss.Droid.Services
                SocketOptionName.SendTimeout, 10000);
 
                 tempSocket.Connect(ipe);
-                tempSocket.Blocking = false;
                 Byte[] Maconnexion = Encoding.ASCII.GetBytes(data);
                 tempSocket.Send(Maconnexion);
             }

@@ -182,7 +182,7 @@ namespace Teltenix.Moss.UI.Sync
             SyncButen = false;
             SyncOk = false;
             SyncNok = false;
-            if (DependencyService.Get<IPermissionService>().StockagePermission().Result)
+            if (await Task.Run(() => DependencyService.Get<IPermissionService>().StockagePermission()))
             {
                 try
                 {
