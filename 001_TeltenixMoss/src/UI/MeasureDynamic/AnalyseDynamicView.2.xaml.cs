@@ -403,13 +403,12 @@ namespace Teltenix.Moss.UI.MeasureDynamic
             var before = Measure.Note;
             await Task.Delay(ThrottlePeriod);
             if (before == Measure.Note)
-                await UpdateMeasure();
+                await DependencyService.Get<PatientService>().UpdateMeasure(Patient.Id, _measure);
         }
 
         async Task UpdateMeasure()
         {
-            // The early return compares only the photo, so a note change on its own never reaches
-            // UpdateMeasure of PatientService.
+            // The early return compares only the photo; NoteWithDelay saves a note change itself.
             IsCameraVisible = false;
 
             // pas de changement

@@ -422,7 +422,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             var before = Measure.Note;
             await Task.Delay(800);
             if (before == Measure.Note)
-                await UpdateMeasure();
+                await DependencyService.Get<PatientService>().UpdateMeasure(Patient.Id, _measure);
         }
 
         #region private methods
