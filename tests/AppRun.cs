@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
 using GalaSoft.MvvmLight.Messaging;
@@ -36,6 +37,12 @@ namespace Teltenix.Moss.Tests
             AndroidHost.UserDelay = TimeSpan.FromMilliseconds(20);
             App.CurrentContext = new Context();
             Messenger.Reset();
+            // As a new app process would have: no connectivity listener of an earlier App, a new plate socket.
+            typeof(Plugin.Connectivity.ConnectivityImplementation).GetField("ConnectivityChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(Plugin.Connectivity.CrossConnectivity.Current, null);
+            App.CurrentContext.CurrentPlateSettings = new PlateSettings { IpAdresse = "127.0.0.1" };
+            DependencyService.RegisterSingleton<Services.IConnectivitySocket>(new Droid.Services.ConnectivitySocket());
+            App.CurrentContext.CurrentPlateSettings = null;
             Program.EnsureLoopbackPlate();
             prepare?.Invoke(run);
             run._mainLoop = AndroidHost.StartMainLoopThread();
@@ -80,6 +87,13 @@ namespace Teltenix.Moss.Tests
 
         public async ValueTask DisposeAsync()
         {
+            // Let work in flight (a save awaiting its file) come back to the main thread and finish first: a
+            // continuation left behind would keep the services' locks (StorageService) for the next run.
+            for (int quiet = 0, turns = 0; quiet < 5 && turns < 60 && !AndroidHost.Finished.IsCompleted; turns++)
+            {
+                await Task.Delay(50);
+                quiet = AndroidHost.Pending == 0 ? quiet + 1 : 0;
+            }
             AndroidHost.Quit();
             // The next run's Reset must not meet this run's loop still turning.
             await Task.Run(() => _mainLoop.Join(TimeSpan.FromSeconds(10)));

@@ -124,6 +124,9 @@ namespace Android.App
 
         public static bool IsMainThread => Thread.CurrentThread == _mainThread;
 
+        /// <summary>How many posted callbacks wait for the main thread (timers not counted).</summary>
+        public static int Pending { get { lock (Gate) return Queue.Count; } }
+
         public static void Post(Action action)
         {
             lock (Gate)
