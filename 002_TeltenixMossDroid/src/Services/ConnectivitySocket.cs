@@ -622,7 +622,11 @@ namespace Teltenix.Moss.Droid.Services
                     else
                         RealTimeWork(databuffer);
 
-                    WaitForData();
+                    // 0 bytes: the plate closed the link, so the loop ends there as on an error.
+                    if (iRx > 0)
+                        WaitForData();
+                    else
+                        _isAlreadyInit = false;
                 }
             }
             catch (Exception)

@@ -83,7 +83,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                     }
                     catch (Exception ex)
                     {
-                        this._newPatientWeight = string.Empty;
+                        this.Set(() => this.NewPatientWeight, ref this._newPatientWeight, string.Empty);
                     }
                 }
             }
@@ -125,7 +125,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                     }
                     catch (Exception ex)
                     {
-                        this._newPatientShoeSize = string.Empty;
+                        this.Set(() => this.NewPatientShoeSize, ref this._newPatientShoeSize, string.Empty);
                     }
                 }
             }
@@ -153,7 +153,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                     }
                     catch (Exception ex)
                     {
-                        this._newPatientSize = string.Empty;
+                        this.Set(() => this.NewPatientSize, ref this._newPatientSize, string.Empty);
                     }
                 }
             }
