@@ -4,7 +4,7 @@
 // Settings (MOSS_DATA_DIR, MOSS_WIFI_NETWORKS, …): see stubs/Mono.Android/AndroidHost.cs.
 // The person's taps and typing come from standard input, one a line, on the page on screen:
 //   tap NAME [N]   runs the view model's command NAME (with item N of the page's list, for a tap on a row)
-//   type NAME TEXT sets the view model's property NAME to TEXT, as typing into its field does
+//   type NAME TEXT sets the view model's property NAME to TEXT, as typing into its field (or swiping to a number) does
 //   answer BUTTON  the button tapped in the next alert (yes/no, or the button's text); otherwise the accept button
 using System;
 using System.Collections;
@@ -58,12 +58,15 @@ public static class Program
             }
             AndroidHost.Post(() =>
             {
-                var vm = Xamarin.Forms.Platform.Android.Platform.CurrentPage?.BindingContext;
+                // The page's view model, else the one of the part of the page that binds NAME (a carousel's item).
+                var page = Xamarin.Forms.Platform.Android.Platform.CurrentPage;
+                var vm = page == null ? null : new[] { page.BindingContext }.Concat(page.Descendants().Select(e => e.BindingContext))
+                    .FirstOrDefault(c => c?.GetType().GetProperty(words[1]) != null) ?? page.BindingContext;
                 var property = vm?.GetType().GetProperty(words[1]);
                 if (property == null)
                     AndroidHost.Print("[input] no " + words[1] + " on this page");
                 else if (words[0] == "type")
-                    property.SetValue(vm, words.Length > 2 ? words[2] : "");
+                    property.SetValue(vm, Convert.ChangeType(words.Length > 2 ? words[2] : "", property.PropertyType));
                 else if (words[0] == "tap" && property.GetValue(vm) is ICommand command)
                 {
                     var row = words.Length > 2 ? vm.GetType().GetProperties().Select(p => p.GetValue(vm)).OfType<IList>()
