@@ -116,6 +116,18 @@ namespace Teltenix.Moss.Tests
                 Assert.Equal(measure.Type == MeasureType.Dynamic ? 2 : 1, white.Count);
                 Assert.All(white, w => { Assert.True(File.Exists(w)); Assert.Contains(Path.GetFileName(w), job.Images); });
                 Assert.True(File.Exists(job.FilePath));
+                if (vm.Measures[i] is AnalyseDynamicViewModel dyn)
+                {
+                    // Each foot's picture in its own column ("Gauche" first); P.Moy is the weight over the contact area,
+                    // scaled by the frame's load against the heaviest frame of its capture.
+                    Assert.Contains($"<td><img src=\"file://{measure.WhitePictureOne}\" width=\"200\" /></td><td><img src=\"file://{measure.WhitePictureTwo}\"", job.Html);
+                    foreach (var source in new[] { dyn.BoardSourceLeft, dyn.BoardSourceRight })
+                    {
+                        var shown = source.Frames[dyn.CurrentPosition];
+                        var average = Math.Round(62000d / shown.Surface * shown.somme / source.Frames.Skip(1).Max(f => f.somme));
+                        Assert.Contains($"<td>P.Moy : {average} g/cm²", job.Html);
+                    }
+                }
             }
         }
 

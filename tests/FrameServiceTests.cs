@@ -149,10 +149,10 @@ namespace Teltenix.Moss.Tests
                 Assert.Equal(255, u.Data[r, 3]);
             }
             Assert.Equal(408 + 1020, u.somme);
-            // A weighs 408 against the heaviest 1020: its Average (408*70000/4 = 7,140,000) is scaled by 0.4;
-            // B keeps its own (1020*70000/4).
-            Assert.Equal(2856000d, frames[0].Average);
-            Assert.Equal(17850000d, frames[1].Average);
+            // Average is the weight over the contact area (70000 g / 4 cells = 17500); A weighs 408 against the
+            // heaviest 1020, so its Average is scaled by 0.4; B keeps its own.
+            Assert.Equal(7000d, frames[0].Average);
+            Assert.Equal(17500d, frames[1].Average);
             Assert.Equal((255, 102), (u.MaxAverageGraph, u.MinAverageGraph));
             Assert.Equal((2d, 5d), (u.CGLeftX, u.CGRightX));
             Assert.Equal((29d, 71d), (u.RatioWeightLeft, u.RatioWeightRight)); // 408 and 1020 of 1428

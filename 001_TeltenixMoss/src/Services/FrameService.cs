@@ -286,7 +286,7 @@ namespace Teltenix.Moss.Services
                 if (surface >= 4)
                 {
                     f.Surface = Convert.ToInt32(Math.Round(surfaceM2));
-                    f.Average = somme * weight * 1000 / (surfaceM2);
+                    f.Average = weight * 1000 / (surfaceM2);
                     f.AverageGraph = (int)(somme / (surface));
                 }
             }

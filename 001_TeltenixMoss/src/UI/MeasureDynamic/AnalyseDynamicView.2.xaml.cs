@@ -471,8 +471,8 @@ namespace Teltenix.Moss.UI.MeasureDynamic
                 { "MaxRight", $"P.Max : {MaxRight} g/cm²" },
                 { "AverageRight", $"P.Moy : {AverageRight} g/cm²" },
                 { "note", Note },
-                { "BoardFilenameRight", $"file://{Measure.WhitePictureOne ?? Measure.Captures[0].BoardFilename}" },
-                { "BoardFilenameLeft", $"file://{Measure.WhitePictureTwo ?? Measure.Captures[1].BoardFilename}" },
+                { "BoardFilenameLeft", $"file://{Measure.WhitePictureOne ?? Measure.Captures[0].BoardFilename}" },
+                { "BoardFilenameRight", $"file://{Measure.WhitePictureTwo ?? Measure.Captures[1].BoardFilename}" },
                 { "PiedG", Traduction.Traduire("piedg") },
                 { "PiedD", Traduction.Traduire("piedd") }
             };
