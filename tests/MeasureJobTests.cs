@@ -215,6 +215,7 @@ namespace Teltenix.Moss.Tests
                 var (_, vm) = await app.Shown<ParametersView, ParametersViewModel>();
                 var socket = DependencyService.Get<IConnectivitySocket>();
                 var ip = typeof(ConnectivitySocket).GetField("_ip", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Equal(205, socket.AskVersionSynch()); // a plate link open, which the presets close
                 foreach (var (preset, address) in new[] { (vm.ip1Cmd, "192.168.0.1"), (vm.ip40Cmd, "192.168.40.40") })
                 {
                     var infos = AndroidHost.Output.Count(l => l.StartsWith("[alert] " + Traduction.Traduire("infos")));
@@ -239,6 +240,7 @@ namespace Teltenix.Moss.Tests
                 var link = server.LogLines.First(l => l.EndsWith("<- 11 FF")).Split(' ')[2]; // "#N", the connection that slept
                 await app.Main(() => vm.UnlockplateCmd.Execute(null));
                 await app.Until(() => server.LogLines.Any(l => l.EndsWith(link + " disconnected")), 10, "plate link dropped");
+                await app.Until(() => server.LogLines.Any(l => !l.Contains(link + " ") && l.EndsWith("<- 0E 00 00 00 00 00 00 00 00 01 FF")), 10, "stop sent on a new link");
             }
             finally { StopPlate(server); }
         }

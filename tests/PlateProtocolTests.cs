@@ -142,6 +142,12 @@ namespace Teltenix.Moss.Tests
                 Messenger.Default.Register<BoardMsg>(this, m => versions.Add(m.Text));
                 Assert.Equal(307, socket.AskVersionSynch());
                 Assert.Contains("307", versions);
+
+                server.Stop(); // the plate closes the link: the next query opens a new one
+                server = new PlateServer(TextWriter.Null) { FirmwareMajor = 3, FirmwareMinor = 8 };
+                server.Start(5001);
+                Thread.Sleep(300);
+                Assert.Equal(308, socket.AskVersionSynch());
             }
             finally
             {

@@ -143,6 +143,18 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
+        public async Task Permission_StorageAskedFromTheMainThread_GetsTheAnswer()
+        {
+            await using var app = await AppRun.Start(r => r.StoreUser());
+            var (_, vm) = await app.Shown<PatientsView, PatientsViewModel>();
+            await app.Until(() => vm.IsLoaded, what: "list loaded");
+            lock (AndroidHost.GrantedPermissions) AndroidHost.GrantedPermissions.Clear(); // revoked in the settings
+
+            var asked = await app.Main(() => DependencyService.Get<IPermissionService>().StockagePermission()).WaitAsync(System.TimeSpan.FromSeconds(5));
+            Assert.True(await asked.WaitAsync(System.TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public async Task Version_IsTheManifestVersion()
         {
             await using var app = await AppRun.Start(r => r.StoreUser());

@@ -30,7 +30,7 @@ public sealed class PlateServer
     public byte FirmwareMajor { get; set; } = 2;
     public byte FirmwareMinor { get; set; } = 5;
     public byte FpgaVersion { get; set; } = 3;
-    /// <summary>Time the plate takes to answer a query, as over Wi-Fi (the app sets up its wait right after
+    /// <summary>Time the plate takes to answer a query, as over Wi-Fi (the app sets up its wait before
     /// sending).</summary>
     public int ReplyLatencyMs { get; set; } = 5;
 

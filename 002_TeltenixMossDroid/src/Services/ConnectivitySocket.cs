@@ -24,7 +24,7 @@ namespace Teltenix.Moss.Droid.Services
 
         /// <summary>
         /// Static, so every instance shares one wait handle. Each synchronous query replaces it
-        /// before waiting, and the receive callback sets whichever handle is current.
+        /// before sending, and the receive callback sets whichever handle is current.
         /// </summary>
         static AutoResetEvent autoEvent;
         /// <summary>
@@ -97,7 +97,7 @@ namespace Teltenix.Moss.Droid.Services
         }
 
         /// <summary>
-        /// Tries the connected socket first, then a reconnect, then a full Init. It returns true
+        /// Tries the connected socket first, else a full Init on a new socket. It returns true
         /// once the command reaches SendBytes, which swallows its own errors, so true does not
         /// prove delivery.
         /// </summary>
@@ -117,7 +117,9 @@ namespace Teltenix.Moss.Droid.Services
                     }
                     else
                     {
-                        if (Connect())
+                        // A socket that Stop disconnected or ReinitIP closed cannot connect again.
+                        _isAlreadyInit = false;
+                        if (Init())
                         {
                             _isDownloading = false;
                             byte[] toSend = { 0x11, 0xff };
@@ -162,11 +164,11 @@ namespace Teltenix.Moss.Droid.Services
             // Clearing first makes the reply start at _buffer[0]; leftover bytes would send it to
             // the wrong case.
             _buffer.Clear();
+            // The wait ends when RealTimeWork handles the reply and calls Set.
+            autoEvent = new AutoResetEvent(false);
             byte[] toSend = { 0x0D, 0x04, 0xff };
             SendBytes(toSend);
             
-            // The wait ends when RealTimeWork handles the reply and calls Set.
-            autoEvent = new AutoResetEvent(false);
             if (autoEvent.WaitOne(2000))
                 return _firmvers;
             return 0;
@@ -202,10 +204,10 @@ namespace Teltenix.Moss.Droid.Services
                 Init();
             _isDownloading = false;
             _buffer.Clear();
-            byte[] toSend = { 0x0A, 0x1C, 0x02, 0xff };
-            SendBytes(toSend);
             commande10Code = 2;
             autoEvent = new AutoResetEvent(false);
+            byte[] toSend = { 0x0A, 0x1C, 0x02, 0xff };
+            SendBytes(toSend);
             return autoEvent.WaitOne(2000);
         }
 
@@ -218,10 +220,10 @@ namespace Teltenix.Moss.Droid.Services
                 Init();
             _isDownloading = false;
             _buffer.Clear();
-            byte[] toSend = { 0x0A, 0x0A, 0x01, 0xff };
-            SendBytes(toSend);
             commande10Code = 3;
             autoEvent = new AutoResetEvent(false);
+            byte[] toSend = { 0x0A, 0x0A, 0x01, 0xff };
+            SendBytes(toSend);
             return autoEvent.WaitOne(2000);
         }
 
@@ -233,10 +235,11 @@ namespace Teltenix.Moss.Droid.Services
             if (!_isAlreadyInit)
                 Init();
             _isDownloading = false;
-            byte[] toSend = { 0x0A, 0x08, 0x01, 0xff };
-            SendBytes(toSend);
+            _buffer.Clear();
             commande10Code = 4;
             autoEvent = new AutoResetEvent(false);
+            byte[] toSend = { 0x0A, 0x08, 0x01, 0xff };
+            SendBytes(toSend);
             return autoEvent.WaitOne(2000);
         }
 
@@ -251,10 +254,10 @@ namespace Teltenix.Moss.Droid.Services
                 Init();
             _isDownloading = false;
             _buffer.Clear();
-            byte[] toSend = { 0x0A, 0x08, 0x16, 0xff };
-            SendBytes(toSend);
             commande10Code = 5;
             autoEvent = new AutoResetEvent(false);
+            byte[] toSend = { 0x0A, 0x08, 0x16, 0xff };
+            SendBytes(toSend);
             return autoEvent.WaitOne(1500);
         }
 
@@ -672,8 +675,11 @@ namespace Teltenix.Moss.Droid.Services
         {
             if (_socClient != null)
             {
-                _socClient.Disconnect(false);
-                if (Connect())
+                if (_socClient.Connected)
+                    _socClient.Disconnect(false);
+                // The disconnected socket cannot connect again, so Init makes a new one.
+                _isAlreadyInit = false;
+                if (Init())
                     Stop();
             }
         }
@@ -791,7 +797,7 @@ namespace Teltenix.Moss.Droid.Services
         /// <summary>
         /// Trims quiet frames, those with MaxValue of 10 or less, from both ends. For example,
         /// maxima 0,3,25,40,8,2 give start 2 and end 3, which keeps two frames. The list comes back
-        /// unchanged when its last frame is above the threshold.
+        /// unchanged when its last frame is above the threshold, or when no frame is.
         /// </summary>
         private List<Frame> CompressFrame(List<Frame> frames)
         {
@@ -804,7 +810,7 @@ namespace Teltenix.Moss.Droid.Services
                 if (frames[i].MaxValue > 10)
                     end = i;
             }
-            if (end < frames.Count - 1)
+            if (start >= 0 && end < frames.Count - 1)
                 return frames.Skip(start).Take(end + 1 - start).ToList();
 
             return frames;

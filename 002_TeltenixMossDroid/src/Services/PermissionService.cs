@@ -55,8 +55,8 @@ namespace Teltenix.Moss.Droid.Services
 
 
 		/// <summary>
-		/// Blocks for up to 20 s until PermissionStorageOk reports the answer. A timeout or a
-		/// denial returns false.
+		/// Waits, off the calling thread, up to 20 s for PermissionStorageOk to report the answer,
+		/// which comes on the main thread. A timeout or a denial returns false.
 		/// </summary>
 		public async Task<bool> StockagePermission()
 		{
@@ -80,7 +80,7 @@ namespace Teltenix.Moss.Droid.Services
 				// Reset before the wait so an earlier answer cannot count as a grant.
 				parametreautoEvent = false;
 				autoEvent = new AutoResetEvent(false);
-				if (autoEvent.WaitOne(20000))
+				if (await Task.Run(() => autoEvent.WaitOne(20000)))
 				{
 				  if (parametreautoEvent==true)
 						  permissionkey = true;

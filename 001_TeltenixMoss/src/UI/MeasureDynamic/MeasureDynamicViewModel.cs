@@ -398,8 +398,8 @@ namespace Teltenix.Moss.UI.MeasureDynamic
 
         async void StartMeasure(object obj)
         {
-            // Blocks on the storage permission result, because recordings are written to storage.
-            var perm = DependencyService.Get<IPermissionService>().StockagePermission().Result;
+            // Awaits the storage permission result, because recordings are written to storage.
+            var perm = await DependencyService.Get<IPermissionService>().StockagePermission();
             if (perm)
             {
                 // Resets replay to the first frame and dims the button while the plate records
