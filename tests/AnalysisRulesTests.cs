@@ -53,6 +53,20 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
+        public void PosturoPaths_BreakAtAMissingFrame()
+        {
+            TestPlate.Use(8, 8);
+            App.CurrentContext.CurrentSoftSettings = new SoftSettings();
+            Teltenix.Moss.Models.Frame Centred() => new Teltenix.Moss.Models.Frame { CGX = 6, CGY = 6, CGLeftX = 6, CGLeftY = 6, CGRightX = 6, CGRightY = 6 };
+            var board = new BoardPreviewBase { MeasureType = MeasureType.Posturo };
+            board.Source = new BoardBytesSource { Frames = new List<Teltenix.Moss.Models.Frame> { Centred(), Centred(), null, Centred(), Centred() } };
+
+            board.Layout(new Rectangle(0, 0, 100, 100)); // paints every path
+            board.Source.CurrentPosition = 4;
+            board.InvalidateSurface(); // paints the paths up to the replayed frame
+        }
+
+        [Fact]
         public async Task WhitePicture_TurnsOnlyPixelsBlackOnAllChannelsWhite_OnceAMeasure()
         {
             await using var app = await AnalysisJobTests.Start();
@@ -89,6 +103,59 @@ namespace Teltenix.Moss.Tests
             await ImageBlackToWhiteHelper.ComputeWhitePictureAndSaveMeasure(patient.Id, missing);
             Assert.Null(missing.WhitePictureOne);
             Assert.True(File.Exists(missing.WhitePictureTwo));
+        }
+
+        [Fact]
+        public async Task ImagePreview_FitsTheImage_ShowsANewFile_AndZoomsAroundTheFingers()
+        {
+            await using var app = await AnalysisJobTests.Start();
+            var folder = await DependencyService.Get<IFileService>().GetIllustrationsFolderPath();
+            void Picture(string name, int width, int height, SKColor left, SKColor right)
+            {
+                using var bitmap = new SKBitmap(width, height);
+                using (var canvas = new SKCanvas(bitmap))
+                {
+                    canvas.Clear(left);
+                    canvas.DrawRect(width / 2, 0, width / 2, height, new SKPaint { Color = right });
+                }
+                using var png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+                File.WriteAllBytes(Path.Combine(folder, name), png.ToArray());
+            }
+            SKColor[] Shown(ImagePreview view, params (int x, int y)[] points)
+            {
+                SKColor[] colours = null;
+                EventHandler<SkiaSharp.Views.Forms.SKPaintSurfaceEventArgs> read = (s, e) =>
+                {
+                    using var image = e.Surface.Snapshot();
+                    using var bitmap = SKBitmap.FromImage(image);
+                    colours = points.Select(p => bitmap.GetPixel(p.x, p.y)).ToArray();
+                };
+                view.PaintSurface += read;
+                view.InvalidateSurface();
+                view.PaintSurface -= read;
+                return colours;
+            }
+            Picture("wide.png", 200, 100, SKColors.Red, SKColors.Blue);
+            Picture("wide-new.png", 200, 100, SKColors.Lime, SKColors.Yellow);
+            Picture("tall.png", 600, 800, SKColors.Lime, SKColors.Yellow);
+
+            await app.Main(() =>
+            {
+                var view = new ImagePreview { Filename = "wide.png" };
+                view.Layout(new Rectangle(0, 0, 1000, 500)); // the canvas's aspect: filled
+                Assert.Equal(new[] { SKColors.Red, SKColors.Blue }, Shown(view, (10, 10), (990, 490)));
+                view.Filename = "wide-new.png";
+                Assert.Equal(new[] { SKColors.Lime, SKColors.Yellow }, Shown(view, (10, 10), (990, 490)));
+                var pinch = view.GestureRecognizers.OfType<PinchGestureRecognizer>().Single();
+                pinch.SendPinchStarted(view, new Point(0.5, 0.5));
+                pinch.SendPinch(view, 2, new Point(0.5, 0.5)); // twice the size around the middle: the halves still meet there
+                pinch.SendPinchEnded(view);
+                Assert.Equal(new[] { SKColors.Lime, SKColors.Yellow }, Shown(view, (450, 250), (550, 250)));
+
+                var narrow = new ImagePreview { Filename = "tall.png" };
+                narrow.Layout(new Rectangle(0, 0, 300, 1000)); // too wide at full height: 300×400, centred
+                Assert.Equal(new[] { SKColors.Empty, SKColors.Lime, SKColors.Yellow, SKColors.Empty }, Shown(narrow, (150, 250), (10, 350), (290, 650), (150, 750)));
+            });
         }
 
         [Fact]

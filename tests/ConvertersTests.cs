@@ -55,12 +55,12 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
-        public void IntToRowDefinition_OnlyADoubleBecomesAnAbsoluteHeight()
+        public void IntToRowDefinition_ANumberBecomesAnAbsoluteHeight()
         {
             var c = new IntToRowDefinitionConverter();
 
             Assert.Equal(new GridLength(48, GridUnitType.Absolute), Convert(c, 48d));
-            Assert.Equal(48, Convert(c, 48));
+            Assert.Equal(new GridLength(48, GridUnitType.Absolute), Convert(c, 48));
         }
 
         [Theory]

@@ -84,18 +84,21 @@ namespace Teltenix.Moss.Tests
             Assert.Equal(TestPlate.Grid(4, 4, (0, 0, 255), (0, 1, 51), (0, 2, 102)), live.Data);
             Assert.Equal(TestPlate.Grid(4, 4, (0, 0, 100), (0, 1, 20), (0, 2, 40)), raw.Data);
             Assert.Equal(100, raw.MaxValue);
+            // The scaled peak (255) is the frame's peak, at its own cell.
+            var peak = FrameService.CreateFrame(TestPlate.Message(1, 0, 1, 3, 20, 100, 40));
+            Assert.Equal((255, 1, 1), (peak.MaxValue, peak.MaxX, peak.MaxY));
         }
 
         [Fact]
         public void Compute_SplitsLeftAndRight_AndGivesSurfacesCentresAndShares()
         {
-            // 4 rows x 6 columns, DimCap 1, 70 kg. Left is a 1-based column below 6/2 = 3.
+            // 4 rows x 6 columns, DimCap 1, 70 kg. Left is a 1-based column up to 6/2 = 3.
             TestPlate.Use(4, 6, weight: 70);
             var f = new Frame();
             for (int r = 0; r < 4; r++)
             {
                 f.Data[r, 0] = 20; // column 1: left foot, sum 80
-                f.Data[r, 2] = 60; // column 3: not below 3, so right foot, sum 240
+                f.Data[r, 3] = 60; // column 4: right foot, sum 240
             }
             f.Data[0, 5] = 10;     // at the threshold (10): left out of everything
 
@@ -104,10 +107,10 @@ namespace Teltenix.Moss.Tests
             Assert.Equal((320, 80, 240), (f.somme, f.sommeLeft, f.sommeRight));
             Assert.Equal((8, 4, 4), (f.Surface, f.SurfaceLeft, f.SurfaceRight));
             Assert.Equal((20d, 60d), (f.MaxLeft, f.MaxRight));
-            // Centres are 1-based positions plus one: column 1 -> 2, column 3 -> 4, rows 1..4 -> 3.5.
+            // Centres are 1-based positions plus one: column 1 -> 2, column 4 -> 5, rows 1..4 -> 3.5.
             Assert.Equal((2d, 3.5), (f.CGLeftX, f.CGLeftY));
-            Assert.Equal((4d, 3.5), (f.CGRightX, f.CGRightY));
-            Assert.Equal((3.5, 3.5), (f.CGX, f.CGY)); // (80*1 + 240*3)/320 + 1
+            Assert.Equal((5d, 3.5), (f.CGRightX, f.CGRightY));
+            Assert.Equal((4.25, 3.5), (f.CGX, f.CGY)); // (80*1 + 240*4)/320 + 1
             Assert.Equal((25d, 75d), (f.RatioWeightLeft, f.RatioWeightRight));
             // Share of weight per area: 70*80/320 = 17.5 kg over 4 cells -> 4375; 52.5 kg over 4 -> 13125.
             Assert.Equal((4375d, 13125d), (f.AverageLeft, f.AverageRight));

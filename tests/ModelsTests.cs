@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Net;
 using System.Reflection;
+using System.Threading.Tasks;
 using Teltenix.Moss.Helper;
 using Teltenix.Moss.Models;
 using Xunit;
@@ -48,6 +50,20 @@ namespace Teltenix.Moss.Tests
                 Assert.Equal("", getInfo.Invoke(unset, null));
             }
             finally { CultureInfo.CurrentCulture = saved; }
+        }
+
+        sealed class Loading : ViewModelExtended
+        {
+            public Task<TaskResult> Run(Func<Task> load) => AsyncRun(load, TaskOptions.DontHandleException);
+        }
+
+        [Fact]
+        public async Task AsyncRun_ANetworkFailureOfAnAsyncLoad_IsANetworkError()
+        {
+            var result = await new Loading().Run(async () => { await Task.Yield(); throw new WebException("no route to host"); });
+
+            Assert.IsType<WebException>(result.Error);
+            Assert.True(result.IsNetworkError);
         }
 
         [Fact]

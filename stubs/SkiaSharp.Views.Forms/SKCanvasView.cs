@@ -27,6 +27,9 @@ namespace SkiaSharp.Views.Forms
 
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
+        /// <summary>The size in pixels of the surface last painted.</summary>
+        public SKSize CanvasSize => new SKSize(surfaceInfo.Width, surfaceInfo.Height);
+
         /// <summary>
         /// Paints now: raises PaintSurface with the surface (kept between paints, made anew when the size
         /// changes). Does nothing while the view has no size yet.

@@ -136,7 +136,7 @@ namespace Teltenix.Moss.Controls
             // with it.
             largeurbitmappression = largeurbitmap;
 
-            var paint = new SKPaint()
+            using var paint = new SKPaint()
             {
                 Style = SKPaintStyle.Stroke,
                 StrokeWidth = 5,
@@ -169,10 +169,11 @@ namespace Teltenix.Moss.Controls
                 {
                     // Dashes are 10 px on and 10 px off. The guide lines sit at 70%, 80% and 90%
                     // of the square's height.
-                    paint.PathEffect = SKPathEffect.CreateDash(new float[] { 10, 10 }, 20);
-                    _canvas.DrawLine(0, Convert.ToSingle((largeurbitmap0 * 0.7) + decalagey), (float)(largeurbitmap), Convert.ToSingle((largeurbitmap0 * 0.7) + decalagey), paint);
-                    _canvas.DrawLine(0, Convert.ToSingle((largeurbitmap0 * 0.8) + decalagey), (float)(largeurbitmap), Convert.ToSingle((largeurbitmap0 * 0.8) + decalagey), paint);
-                    _canvas.DrawLine(0, Convert.ToSingle((largeurbitmap0 * 0.9) + decalagey), (float)(largeurbitmap), Convert.ToSingle((largeurbitmap0 * 0.9) + decalagey), paint);
+                    using var dash = SKPathEffect.CreateDash(new float[] { 10, 10 }, 20);
+                    paint.PathEffect = dash;
+                    _canvas.DrawLine(decalagex, Convert.ToSingle((largeurbitmap0 * 0.7) + decalagey), (float)(largeurbitmap + decalagex), Convert.ToSingle((largeurbitmap0 * 0.7) + decalagey), paint);
+                    _canvas.DrawLine(decalagex, Convert.ToSingle((largeurbitmap0 * 0.8) + decalagey), (float)(largeurbitmap + decalagex), Convert.ToSingle((largeurbitmap0 * 0.8) + decalagey), paint);
+                    _canvas.DrawLine(decalagex, Convert.ToSingle((largeurbitmap0 * 0.9) + decalagey), (float)(largeurbitmap + decalagex), Convert.ToSingle((largeurbitmap0 * 0.9) + decalagey), paint);
                     paint.PathEffect = null;
                 }
 
@@ -223,9 +224,9 @@ namespace Teltenix.Moss.Controls
                     for (int i = 2; i < Source.CurrentPosition; i++)
                     {
                         // The start point of each segment must be above 5 on both axes. Frames
-                        // without a measured centre therefore break the path instead of pulling a
-                        // line to the corner.
-                        if (Source.Frames[i] != null && Source.Frames[i - 1].CGX > 5 && Source.Frames[i - 1].CGY > 5)
+                        // without a measured centre, or missing ones, therefore break the path
+                        // instead of pulling a line to the corner.
+                        if (Source.Frames[i] != null && Source.Frames[i - 1] != null && Source.Frames[i - 1].CGX > 5 && Source.Frames[i - 1].CGY > 5)
                         {
                             // Centre coordinates are scaled against the raw frame size (NbCol,
                             // NbLigne), not the interpolated matrix, so they line up with the map
@@ -239,7 +240,7 @@ namespace Teltenix.Moss.Controls
                     }
                     for (int i = 2; i < Source.CurrentPosition; i++)
                     {
-                        if (Source.Frames[i] != null && Source.Frames[i - 1].CGLeftX > 5 && Source.Frames[i - 1].CGLeftY > 5)
+                        if (Source.Frames[i] != null && Source.Frames[i - 1] != null && Source.Frames[i - 1].CGLeftX > 5 && Source.Frames[i - 1].CGLeftY > 5)
                         {
                             _canvas.DrawLine(Cordist(Source.Frames[i - 1].CGLeftX - 2, largeurbitmap, nbinterpol, frame.NbCol) + decalagex,
                                 Cordist(Source.Frames[i - 1].CGLeftY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
@@ -247,7 +248,7 @@ namespace Teltenix.Moss.Controls
                                 Cordist(Source.Frames[i].CGLeftY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
                                 paint);
                         }
-                        if (Source.Frames[i] != null && Source.Frames[i - 1].CGRightX > 5 && Source.Frames[i - 1].CGRightY > 5)
+                        if (Source.Frames[i] != null && Source.Frames[i - 1] != null && Source.Frames[i - 1].CGRightX > 5 && Source.Frames[i - 1].CGRightY > 5)
                         {
                             _canvas.DrawLine(Cordist(Source.Frames[i - 1].CGRightX - 2, largeurbitmap, nbinterpol, frame.NbCol) + decalagex,
                             Cordist(Source.Frames[i - 1].CGRightY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
@@ -263,7 +264,7 @@ namespace Teltenix.Moss.Controls
 
                     for (int i = 2; i < Source.Frames.Count; i++)
                     {
-                        if (Source.Frames[i] != null && Source.Frames[i - 1].CGX > 5 && Source.Frames[i - 1].CGY > 5)
+                        if (Source.Frames[i] != null && Source.Frames[i - 1] != null && Source.Frames[i - 1].CGX > 5 && Source.Frames[i - 1].CGY > 5)
                         {
                             _canvas.DrawLine(Cordist(Source.Frames[i - 1].CGX - 2, largeurbitmap, nbinterpol, frame.NbCol) + decalagex,
                                 Cordist(Source.Frames[i - 1].CGY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
@@ -274,7 +275,7 @@ namespace Teltenix.Moss.Controls
                     }
                     for (int i = 2; i < Source.Frames.Count; i++)
                     {
-                        if (Source.Frames[i] != null && Source.Frames[i - 1].CGLeftX > 5 && Source.Frames[i - 1].CGLeftY > 5)
+                        if (Source.Frames[i] != null && Source.Frames[i - 1] != null && Source.Frames[i - 1].CGLeftX > 5 && Source.Frames[i - 1].CGLeftY > 5)
                         {
                             _canvas.DrawLine(Cordist(Source.Frames[i - 1].CGLeftX - 2, largeurbitmap, nbinterpol, frame.NbCol) + decalagex,
                                 Cordist(Source.Frames[i - 1].CGLeftY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
@@ -282,7 +283,7 @@ namespace Teltenix.Moss.Controls
                                 Cordist(Source.Frames[i].CGLeftY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
                                 paint);
                         }
-                        if (Source.Frames[i] != null && Source.Frames[i - 1].CGRightX > 5 && Source.Frames[i - 1].CGRightY > 5)
+                        if (Source.Frames[i] != null && Source.Frames[i - 1] != null && Source.Frames[i - 1].CGRightX > 5 && Source.Frames[i - 1].CGRightY > 5)
                         {
                             _canvas.DrawLine(Cordist(Source.Frames[i - 1].CGRightX - 2, largeurbitmap, nbinterpol, frame.NbCol) + decalagex,
                             Cordist(Source.Frames[i - 1].CGRightY - 2, largeurbitmap, nbinterpol, frame.NbLigne) + decalagey,
@@ -844,7 +845,8 @@ namespace Teltenix.Moss.Controls
         {
             // Captured from the surface just drawn, so the image matches what the paint routine
             // produced. The quality setting is 95.
-            var jpgImageStream = surface.Snapshot().Encode(SKEncodedImageFormat.Jpeg, 95);
+            using var image = surface.Snapshot();
+            using var jpgImageStream = image.Encode(SKEncodedImageFormat.Jpeg, 95);
             // A GUID in the name keeps successive snapshots from overwriting one another.
             var filename = "Board" + Guid.NewGuid().ToString() + ".jpg";
             var folder = await DependencyService.Get<IFileService>().GetIllustrationsFolderPath();

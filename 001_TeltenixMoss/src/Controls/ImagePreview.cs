@@ -58,7 +58,7 @@ namespace Teltenix.Moss.Controls
                                     typeof(string),
                                     typeof(string),
                                     defaultValue: null,
-                                    defaultBindingMode: BindingMode.OneWay);
+                                    defaultBindingMode: BindingMode.OneWay, propertyChanged: ImageFileChanged);
 
         /// <summary>
         /// Any change of Refresh schedules a redraw two seconds later, whether it becomes true or
@@ -142,10 +142,11 @@ namespace Teltenix.Moss.Controls
                 // Construit la transformation de zoom qui se superpose à la position de départ
                 // C'est une matrice de transformation 2D
 
-                Point Leendroitzoom = new Point(puea.ScaleOrigin.X * LimageChargee.Width, puea.ScaleOrigin.Y * LimageChargee.Height);
+                Point Leendroitzoom = new Point(puea.ScaleOrigin.X * CanvasSize.Width, puea.ScaleOrigin.Y * CanvasSize.Height);
 
-                // The anchor is the relative scale origin times the bitmap size: an origin of
-                // (0.5, 0.25) on an 800×600 bitmap gives (400, 150).
+                // The anchor is the relative scale origin times the canvas size, in the canvas
+                // pixels that _m works in: an origin of (0.5, 0.25) on an 800×600 canvas gives
+                // (400, 150).
                 switch (puea.Status)
                 {
                     case GestureStatus.Started: // Sauvegarde l'état : matrice de départ du pinch + point d'ancrage
@@ -159,10 +160,10 @@ namespace Teltenix.Moss.Controls
                         // multiplied: 1.1 then 1.2 gives 1.32 since the pinch started.
                         _totalPinchScale *= (float)puea.Scale;
 
-                        SKMatrix zoom = SKMatrix.MakeScale(_totalPinchScale, _totalPinchScale, (float)Leendroitzoom.X, (float)Leendroitzoom.Y);
+                        SKMatrix zoom = SKMatrix.MakeScale(_totalPinchScale, _totalPinchScale, (float)_startPinchAnchor.X, (float)_startPinchAnchor.Y);
 
-                        // The start matrix is applied first, then the zoom around the anchor,
-                        // giving the total scale since Started.
+                        // The start matrix is applied first, then the zoom around the anchor saved
+                        // at Started, giving the total scale since then.
                         SKMatrix.Concat(ref _m, ref zoom, ref _startPinchM);
 
                         // Actualise le canvas
@@ -170,8 +171,8 @@ namespace Teltenix.Moss.Controls
                         break;
 
                     case GestureStatus.Completed:
-                        // Pans that arrive within 300 ms of this moment are ignored, so fingers
-                        // lifting after a pinch do not jolt the image.
+                        // Pan updates that arrive within 300 ms of this moment are ignored, so
+                        // fingers lifting after a pinch do not jolt the image.
                         derniereactiontps = DateTime.Now;
                         // Rien de spécial, la matrice courante est sauvegardée dans _m, point d'entrée
                         // pour tous les autres gestes.
@@ -197,10 +198,11 @@ namespace Teltenix.Moss.Controls
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
             // On vérifie que le pan ne sois pas un double appui (double tap)
-            if (TapOK == "True" && (DateTime.Now - derniereactiontps) > new TimeSpan(0, 0, 0, 0, 300))
+            if (TapOK == "True" && (e.StatusType == GestureStatus.Started || (DateTime.Now - derniereactiontps) > new TimeSpan(0, 0, 0, 0, 300)))
             {
                 // Before any pinch the timestamp holds DateTime's default value, so the first pans
-                // always pass.
+                // always pass. A start is always recorded, so later updates never build on a
+                // snapshot taken before the pinch.
                 switch (e.StatusType)
                 {
                     case GestureStatus.Started: // Sauvegarde la matrice de départ
@@ -292,14 +294,16 @@ namespace Teltenix.Moss.Controls
 
             if (Filename == null) // Cas ou on affiche pas d'image, on vide d'eventuels bitmaps enregistrés
             {
+                LimageChargee?.Dispose();
                 LimageChargee = null;
             }
 
-            // The bitmap is loaded once and reused by later redraws. It is reloaded only after
-            // Filename has been null during a redraw.
+            // The bitmap is loaded once and reused by later redraws; a new Filename drops it
+            // (ImageFileChanged). It loads on a worker thread, because waiting here on the UI
+            // thread for awaits that need the UI thread would deadlock.
             if (LimageChargee == null)
             {
-                LimageChargee = OpenImageFile().Result;
+                LimageChargee = Task.Run(OpenImageFile).Result;
             }
 
             if(LimageChargee != null)
@@ -354,14 +358,14 @@ namespace Teltenix.Moss.Controls
                 // image.
                 float imgaspect = (float)lebitmap.Width / (float)lebitmap.Height;
 
-                int imgGoodHeight = (int)((float)imageinfo.Height / imgaspect);
+                int imgGoodHeight = imageinfo.Height;
                 int imgGoodWidth = (int)(imgGoodHeight * imgaspect);
 
-                // When the height-based size overflows, the larger side is clamped instead. Canvas
-                // 1000×500 with a 400×800 image: 500×1000 first, then 250×500.
+                // When the height-based size is too wide, the width is clamped instead. Canvas
+                // 300×1000 with a 600×800 image: 750×1000 first, then 300×400.
                 if (imgGoodWidth > imageinfo.Width || imgGoodHeight > imageinfo.Height)
                 {
-                    if (imgGoodWidth > imgGoodHeight)
+                    if (imgGoodWidth > imageinfo.Width)
                     {
                         imgGoodWidth = imageinfo.Width;
                         imgGoodHeight = (int)((float)imgGoodWidth / imgaspect);
@@ -413,6 +417,10 @@ namespace Teltenix.Moss.Controls
 
         private static async void ImageFileChanged(BindableObject bindable, object oldValue, object newValue)
         {
+            var preview = (ImagePreview)bindable;
+            preview.LimageChargee?.Dispose();
+            preview.LimageChargee = null;
+            preview.InvalidateSurface();
         }
 
         public bool Refresh

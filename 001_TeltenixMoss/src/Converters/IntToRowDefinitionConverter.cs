@@ -10,11 +10,11 @@ namespace Teltenix.Moss.Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Only a double becomes an absolute row height; any other value, null included, is
-            // returned unchanged.
-            if(value is double)
+            // A double or an int becomes an absolute row height; any other value, null included,
+            // is returned unchanged.
+            if(value is double || value is int)
             {
-                return new GridLength((double)value, GridUnitType.Absolute);
+                return new GridLength(System.Convert.ToDouble(value), GridUnitType.Absolute);
             }
 
             return value;

@@ -53,14 +53,14 @@ namespace Teltenix.Moss.Helper
             {
                 using (var filestream = new SKFileStream(filepath))
                 {
-                    var bm1 = SKBitmap.Decode(filestream);
+                    using var bm1 = SKBitmap.Decode(filestream);
                     // A new GUID name per call, so repeated runs never overwrite an earlier
                     // picture.
                     var bm2name = "Picture" + Guid.NewGuid() + ".jpg";
                     negativeFilePath = Path.Combine(folder.Path, bm2name);
                     // Pixels are read from the original and written to the copy, so changes never
                     // affect later checks.
-                    SKBitmap negativeBitmap = bm1.Copy();
+                    using SKBitmap negativeBitmap = bm1.Copy();
                     for (var x = 0; x < bm1.Width; x++)
                     {
                         for (var y = 0; y < bm1.Height; y++)
@@ -72,10 +72,10 @@ namespace Teltenix.Moss.Helper
                     var negativeFile = await folder.CreateFileAsync(negativeFilePath, PCLStorage.CreationCollisionOption.ReplaceExisting);
                     using (var stream = await negativeFile.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
                     {
-                        var negativeImage = SKImage.FromBitmap(negativeBitmap);
+                        using var negativeImage = SKImage.FromBitmap(negativeBitmap);
                         // JPEG at quality 100; the format is lossy, so near-black noise may come
                         // back when re-read.
-                        var data = negativeImage.Encode(SKEncodedImageFormat.Jpeg, 100);
+                        using var data = negativeImage.Encode(SKEncodedImageFormat.Jpeg, 100);
                         data.SaveTo((Stream)stream);
                     }
                 }              

@@ -60,22 +60,22 @@ namespace Teltenix.Moss.Models
 
         /// <summary>
         /// The task is waited on inside Task.Run, so the UI thread is not blocked; a fault arrives
-        /// as an AggregateException.
+        /// as the task's own exception, not wrapped in an AggregateException.
         /// </summary>
         protected virtual async Task<TaskResult> AsyncRun(Func<Task> action, TaskOptions options = TaskOptions.None)
         {
-            return await InternalAsyncRun(() => { action().Wait(); return true; }, options);
+            return await InternalAsyncRun(() => { action().GetAwaiter().GetResult(); return true; }, options);
         }
 
         /// <summary>
-        /// As above; t.Result is read only after Wait, so faults surface as AggregateException.
+        /// As above; t.Result is read only after the wait, which rethrows the task's own exception.
         /// </summary>
         protected virtual async Task<TaskResult<TResult>> AsyncRun<TResult>(Func<Task<TResult>> action, TaskOptions options = TaskOptions.None)
         {
             return await InternalAsyncRun(() =>
             {
                 Task<TResult> t = action();
-                t.Wait();
+                t.GetAwaiter().GetResult();
                 return t.Result;
             }, options);
         }

@@ -7,8 +7,8 @@ using Math = System.Math;
 namespace Teltenix.Moss.Services
 {
     /// <summary>
-    /// Working totals live in static fields shared by every call. ComputeFrame resets the sums at
-    /// its start, but byteMax and byteMin carry over between calls.
+    /// Working totals live in static fields shared by every call, so every pass over them holds the
+    /// lock o. ComputeFrame resets the sums, the peak and the minimum at its start.
     /// </summary>
     public class FrameService
     {
@@ -203,8 +203,10 @@ namespace Teltenix.Moss.Services
             sommeRight = 0;
             piciRight = 0;
             piliRight = 0;
-            // Left means a 1-based column below NbCol/2. Example: NbCol 48 puts columns 1..23 on
-            // the left and 24..48 on the right.
+            byteMax = 0;
+            byteMin = 254;
+            // Left means a 1-based column up to NbCol/2. Example: NbCol 48 puts columns 1..24 on
+            // the left and 25..48 on the right.
             separationCentre = App.CurrentContext.CurrentPlateSettings.NbCol / 2;
             // x and y run from 1, so positions are weighted from 1. Example: a single cell of 20
             // at x=3 gives pici 60, somme 20 and CGX 60/20+1 = 4.
@@ -217,7 +219,7 @@ namespace Teltenix.Moss.Services
                     // max
                     if (v > 0)
                     {
-                        if (v > byteMax && v != 255)
+                        if (v > byteMax)
                         {
 
                             byteMax = (byte)v;
@@ -228,7 +230,7 @@ namespace Teltenix.Moss.Services
                         if (v < byteMin && v > SeuilMin)
                             byteMin = (byte)v;
 
-                        // Cells at or below SeuilMin (10) can still raise byteMax, but they are
+                        // Cells at or below SeuilMin (10) can still be the peak, but they are
                         // left out of sums, surfaces and side peaks.
                         if (v > SeuilMin)
                         {
@@ -239,7 +241,7 @@ namespace Teltenix.Moss.Services
                             // surface
                             surface++;
                             //left side
-                            if (x < separationCentre)
+                            if (x <= separationCentre)
                             {
                                 if (f.MaxLeft < v)
                                     f.MaxLeft = (byte)v;
@@ -269,8 +271,8 @@ namespace Teltenix.Moss.Services
 
             var weight = App.CurrentContext.CurrentPatient.Weight;
 
-            // This is double division, so a zero somme gives infinity rather than an exception.
-            var coef = (weight * 1000d) / somme;
+            // An empty frame (somme 0) gets 0: infinity times its zero peaks would be NaN.
+            var coef = somme > 0 ? (weight * 1000d) / somme : 0;
 
             var surfaceM2 = surface * (App.CurrentContext.CurrentPlateSettings.DimCap * App.CurrentContext.CurrentPlateSettings.DimCap);
             
@@ -347,13 +349,15 @@ namespace Teltenix.Moss.Services
                     maxVal = f.MaxValue;
 
 
-            for (int i = 0; i < frames.Count; i++)
-            {
-                // Entries in the caller's list are replaced by their calibrated and computed
-                // versions.
-                frames[i] = FrameService.CalibrateFrame(frames[i], maxVal);
-                frames[i] = FrameService.ComputeFrame(frames[i]);
-            }
+            // The same lock as CreateFrame, since live frames may be decoded meanwhile.
+            lock (o)
+                for (int i = 0; i < frames.Count; i++)
+                {
+                    // Entries in the caller's list are replaced by their calibrated and computed
+                    // versions.
+                    frames[i] = FrameService.CalibrateFrame(frames[i], maxVal);
+                    frames[i] = FrameService.ComputeFrame(frames[i]);
+                }
 
             foreach (Frame f in frames)
             {
@@ -399,7 +403,8 @@ namespace Teltenix.Moss.Services
             }
             // The summary is computed on that per-cell peak grid, then scaled the same way as the
             // single frames.
-            ffinal = FrameService.ComputeFrame(ffinal);
+            lock (o)
+                ffinal = FrameService.ComputeFrame(ffinal);
 
             if (maxForce > 0)
             {

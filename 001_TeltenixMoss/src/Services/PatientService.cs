@@ -222,8 +222,9 @@ namespace Teltenix.Moss.Services
 							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString (), ("Captures"));	
 						}
 
+						// The captures file is saved under "Captures" on every platform.
 						if (Device.RuntimePlatform == Device.iOS) {
-							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString ());
+							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString (), ("Captures"));
 						}
 				}
 				catch (Exception)
@@ -261,6 +262,9 @@ namespace Teltenix.Moss.Services
 		internal async Task Clear()
 		{
 			var patients = await GetPatients();
+			// No patients file (or an empty one): nothing to clear.
+			if (patients == null)
+				return;
 
 			// recupeère toutes les mesures de tous les malades.
 
