@@ -191,6 +191,21 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
+        public async Task Dynamic_HidingTheOnlyFootShownShowsBoth()
+        {
+            await using var app = await Start();
+            var (page, vm) = await OpenCarousel(app, MeasureType.Dynamic);
+            var analysis = (AnalyseDynamicViewModel)vm.Measures[0];
+            var leftFigures = await app.Main(() => Find<Label>(page).First(l => l.BindingContext == analysis && l.Text.StartsWith("S : ")).Parent as VisualElement);
+
+            await app.Main(() => analysis.ShowHideRightCmd.Execute(null)); // only the right foot
+            Assert.Equal(0, leftFigures.Opacity);
+            await app.Main(() => analysis.ShowHideRightCmd.Execute(null)); // the right one hidden too: both shown
+            Assert.True(analysis.ShowAllFoot);
+            Assert.Equal(1, leftFigures.Opacity);
+        }
+
+        [Fact]
         public async Task Video_OfADynamicCapture_Opens()
         {
             await using var app = await Start();

@@ -107,6 +107,11 @@ namespace Teltenix.Moss.Tests
                 var plate = App.CurrentContext.CurrentPlateSettings;
                 Assert.Equal((19, 2, 48, 48), (plate.PlateType, plate.Distributor, plate.NbLigne, plate.NbCol));
 
+                var patients = app.Read<List<Patient>>(StorageNameConst.Patients);
+                app.Store(StorageNameConst.Patients, new List<Patient>()); // the patient is not in storage: the save fails
+                await app.Main(() => vm.SaveMeasureCmd.Execute(null));
+                await app.Until(() => app.Printed("[alert] " + Traduction.Traduire("erreur") + ": ") && vm.SaveMeasureCmd.CanExecute(null), 15, "failure shown, save enabled");
+                app.Store(StorageNameConst.Patients, patients);
                 await app.Main(() => vm.SaveMeasureCmd.Execute(null));
                 var (measure, captures) = await Analysis(app);
                 Assert.Equal(MeasureType.Static, measure.Type);
@@ -178,14 +183,17 @@ namespace Teltenix.Moss.Tests
             var server = StartPlate();
             try
             {
-                await using var app = await StartApp(PlateWifi, PlateWifi, PlateWifi);
+                await using var app = await StartApp(PlateWifi, null, PlateWifi); // the app joins it (ForceChoiceSSID)
                 await Open(app, d => d.CreatePosturoCmd);
                 var (_, vm) = await app.Shown<MeasurePosturoView, MeasurePosturoViewModel>();
                 await app.Until(() => vm.Readytowork && vm.SettingsText != null, 10, "plate ready");
+                Assert.Equal(PlateWifi, AndroidHost.WifiConnected);
                 await app.Main(() => vm.OpenParametersCmd.Execute(null));
                 var (_, settings) = await app.Shown<SettingPosturoView, SettingPosturoViewModel>();
+                var live = vm.BoardSource;
                 await app.Main(() => { settings.DurationSelected = "5 s"; settings.FrequencySelected = "10Hz"; settings.ValidParamCmd.Execute(null); });
                 await app.Shown<MeasurePosturoView, MeasurePosturoViewModel>();
+                await app.Until(() => vm.BoardSource != live && vm.BoardSource.CurrentFrame?.Data.Cast<byte>().Max() > 0, 10, "live view back");
                 var stored = app.Read<SettingMeasure>(StorageNameConst.SettingPosturo);
                 Assert.Equal((5, 10), (stored.Duration, stored.Freq));
 

@@ -127,6 +127,26 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
+        public async Task DeleteMeasure_FromTheDetail_TheListIsUpdatedOnTheMainThread()
+        {
+            var ann = NewPatient("Ann", "Lee", new DateTime(2020, 1, 1), new DateTime(2024, 6, 1), new DateTime(2024, 5, 1));
+            await using var app = await AppRun.Start(r => { r.StoreUser(); r.Store(StorageNameConst.Patients, new List<Patient> { ann }); });
+            var (_, vm) = await app.Shown<PatientsView, PatientsViewModel>();
+            await app.Until(() => vm.HasPatient, what: "list loaded");
+            await app.Main(() => vm.GoToPatientCmd.Execute(vm.Patients[0]));
+            var (_, dvm) = await app.Shown<PatientDetailView, PatientDetailViewModel>();
+            await app.Until(() => dvm.HasAlreadyMeasure, what: "measures listed");
+            var threads = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+            dvm.PropertyChanged += (s, e) => { if (e.PropertyName is nameof(dvm.Measures) or nameof(dvm.HasAlreadyMeasure) or nameof(dvm.HasNoMeasure)) threads.Enqueue(AndroidHost.IsMainThread); };
+
+            await app.Main(() => dvm.DeleteMeasureCmd.Execute(dvm.Measures[0]));
+            await app.Until(() => dvm.Measures?.Count == 1 && dvm.HasAlreadyMeasure, what: "measure deleted");
+            Assert.Equal(ann.Measures[1].Id, (await Stored(app))[0].Measures.Single().Id);
+            Assert.NotEmpty(threads);
+            Assert.All(threads, Assert.True);
+        }
+
+        [Fact]
         public async Task Delete_AfterConfirmation_RemovesThePatientItsMeasuresAndTheirFiles()
         {
             var bob = NewPatient("Bob", "Kay", new DateTime(2023, 1, 1));

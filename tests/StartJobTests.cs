@@ -91,6 +91,37 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
+        public async Task Login_ACurrentUserNotLoggedInGetsLoginView_WithoutAStoredUserTheLoginAlerts()
+        {
+            await using var app = await AppRun.Start(r => { r.StoreUser(autoLogin: false); App.CurrentContext.CurrentUser = new User { UserName = "doc", Password = "pw" }; });
+            var (page, _) = await app.Shown<LoginView, LoginViewModel>();
+            File.Delete(Path.Combine(app.DataDir, StorageNameConst.User)); // the stored user is gone
+
+            await app.Main(() => { Type(page, "id", "doc"); Type(page, "pswrd", "pw"); Tap<Button>(page); });
+            await app.Until(() => app.Printed("[alert] " + Traduction.Traduire("idtitle") + ": " + Traduction.Traduire("idpswdwrong")), what: "wrong password alert");
+            Assert.IsType<LoginView>(Platform.CurrentPage);
+        }
+
+        [Fact]
+        public async Task NoUser_TheListStateIsSetOnTheMainThread()
+        {
+            // A patient stored but no user, as when the user file is lost: the list loads while registration opens.
+            await using var app = await AppRun.Start(r => r.Store(StorageNameConst.Patients, new System.Collections.Generic.List<Patient> { new Patient { FirstName = "Ann" } }));
+            await app.Shown<RegisterView, RegisterViewModel>();
+            var threads = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+            var vm = await app.Main(() =>
+            {
+                var list = new PatientsViewModel(); // the patients page appearing again before a user exists
+                list.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(list.IsLoaded) || e.PropertyName == nameof(list.Patients)) threads.Enqueue(AndroidHost.IsMainThread); };
+                list.OnAppearing();
+                return list;
+            });
+            await app.Until(() => vm.IsLoaded, what: "list loaded");
+            Assert.NotEmpty(threads);
+            Assert.All(threads, Assert.True);
+        }
+
+        [Fact]
         public async Task Login_AutoLoginSkipsLoginView()
         {
             await using var app = await AppRun.Start(r => r.StoreUser());

@@ -60,6 +60,8 @@ namespace Teltenix.Moss.Tests
                 Badge(app, "badge.png", port);
                 var sync = await OpenSync(app, vm);
                 await app.Until(() => sync.ChangeWifiIsVisible && sync.Text == Traduction.Traduire("notWifiConnect"), what: "no Wi-Fi message");
+                Badge(app, "not-a-badge.png", port, "hello"); // another QR code: scanning goes on
+                await app.Until(() => sync.Text == Traduction.Traduire("scansoft"), what: "scan prompt again");
 
                 AndroidHost.JoinWifi("GUEST");
                 Badge(app, "badge-again.png", port); // the badge held up again, on another network
@@ -82,7 +84,7 @@ namespace Teltenix.Moss.Tests
         }
 
         [Fact]
-        public async Task Usb_StoragePermissionAskedAgain_RefusedExportsNothing_GrantedExports()
+        public async Task Usb_StoragePermissionAskedAgain_RefusedOrUnwritableExportsNothingAndKeepsData_GrantedExports()
         {
             await using var app = await Start();
             var (vm, measure) = await Ready(app);
@@ -93,6 +95,14 @@ namespace Teltenix.Moss.Tests
             Assert.False(File.Exists(Path.Combine(AndroidHost.SharedDir, "Synch.json")));
 
             await app.Main(() => AndroidHost.DeniedPermissions.Remove(Storage));
+            var shared = AndroidHost.SharedDir;
+            File.WriteAllText(AndroidHost.SharedDir = Path.Combine(app.Root, "full"), ""); // shared storage not writable
+            await app.Main(() => sync.USBSyncCmd.Execute(null));
+            await app.Shown<PatientsView, PatientsViewModel>(15); // closed without offering to delete
+            Assert.False(app.Printed("[alert] " + Traduction.Traduire("del")));
+            Assert.Equal(2, app.Read<List<Patient>>(StorageNameConst.Patients).Count);
+            AndroidHost.SharedDir = shared;
+            sync = await OpenSync(app, vm);
             AndroidHost.AnswerNextAlert(false);
             await app.Main(() => sync.USBSyncCmd.Execute(null));
             await app.Shown<PatientsView, PatientsViewModel>(15);
@@ -158,10 +168,10 @@ namespace Teltenix.Moss.Tests
             Assert.Equal(Convert.ToBase64String(Photo), capture.Media);
         }
 
-        /// <summary>A QR badge as the PC shows it, written as a PNG into the camera stand-in's folder.</summary>
-        static void Badge(AppRun app, string name, int port)
+        /// <summary>A QR badge as the PC shows it (or a QR code of the text), written as a PNG into the camera stand-in's folder.</summary>
+        static void Badge(AppRun app, string name, int port, string text = null)
         {
-            var text = JsonConvert.SerializeObject(new ScanInformation { SSID = Office, IP = "127.0.0.1", Port = port.ToString(), PCName = "PC", SoftwareVersion = "1", SecretKey = "k" });
+            text ??= JsonConvert.SerializeObject(new ScanInformation { SSID = Office, IP = "127.0.0.1", Port = port.ToString(), PCName = "PC", SoftwareVersion = "1", SecretKey = "k" });
             var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 300, Margin = 2 } };
             var pixels = writer.Write(text);
             using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul));

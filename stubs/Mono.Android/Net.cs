@@ -1,5 +1,6 @@
 // Stand-in for Android.Net.Wifi (Mono.Android, not served): the Wi-Fi of the device, i.e. AndroidHost's networks in
 // range (MOSS_WIFI_NETWORKS, also the saved networks) and the connected one (MOSS_WIFI_CONNECTED).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
@@ -31,12 +32,16 @@ namespace Android.Net.Wifi
         public IList<WifiConfiguration> ConfiguredNetworks =>
             AndroidHost.WifiNetworks.Select((n, i) => new WifiConfiguration { Ssid = Quote(n), NetworkId = i }).ToList();
 
-        /// <summary>Enables a saved network; with attemptConnect the device joins it (false when it is not in range).</summary>
+        /// <summary>Enables a saved network; with attemptConnect the device starts joining it and, as on Android, the
+        /// call returns before the network is joined (on the main thread, half a second later).</summary>
         public bool EnableNetwork(int netId, bool attemptConnect)
         {
             if (netId < 0 || netId >= AndroidHost.WifiNetworks.Count)
                 return false;
-            return !attemptConnect || AndroidHost.JoinWifi(AndroidHost.WifiNetworks[netId]);
+            var ssid = AndroidHost.WifiNetworks[netId];
+            if (attemptConnect)
+                AndroidHost.PostDelayed(() => AndroidHost.JoinWifi(ssid), TimeSpan.FromMilliseconds(500));
+            return true;
         }
 
         public bool Disconnect()

@@ -70,8 +70,9 @@ namespace Teltenix.Moss.UI.Login
             var u = await DependencyService.Get<StorageService>().LoadObject<User>("User");
 
 
-            // Both fields must match the stored values exactly, with case counting.
-            if (u.UserName == UserName && u.Password == Password)
+            // Both fields must match the stored values exactly, with case counting; with no stored
+            // user nothing matches.
+            if (u != null && u.UserName == UserName && u.Password == Password)
             {
                 // The user is saved again only when the auto-login choice changed.
                 if(u.AutoLogin != AutoLogin)

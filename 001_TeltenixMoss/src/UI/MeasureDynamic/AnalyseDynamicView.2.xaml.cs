@@ -341,12 +341,12 @@ namespace Teltenix.Moss.UI.MeasureDynamic
             }
             set
             {
-                // Sets the field directly, so no change notification is raised for ShowLeftFoot
-                // here.
+                // At least one foot always stays shown. Hiding the right foot while the left is
+                // hidden turns both back on.
                 if (!value && !_showLeftFoot)
                 {
                     value = true;
-                    _showLeftFoot = true;
+                    ShowLeftFoot = true;
                 }
 
                 Set(() => ShowRightFoot, ref _showRightFoot, value);

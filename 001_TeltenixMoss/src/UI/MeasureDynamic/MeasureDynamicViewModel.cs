@@ -540,14 +540,15 @@ namespace Teltenix.Moss.UI.MeasureDynamic
                 try
                 {
 
-                    // Tries to switch to the plate's network. On success LoadAsync is called again
-                    // to check the plate. That nested call also runs GetSettings, so a success
-                    // path runs it twice.
+                    // Tries to switch to the plate's network. Once the phone is on it LoadAsync is
+                    // called again to check the plate; a switch still under way is checked by the
+                    // connectivity change (Loadavecdelay). The nested call also runs GetSettings,
+                    // so that path runs it twice.
                     if (!DependencyService.Get<IConnectivityService>().ForceChoiceSSID(App.CurrentContext.CurrentPlateSettings.PlateWifiSSID, false))
                     {
                         PretPourDynamique(false);
                     }
-                    else { LoadAsync(); }
+                    else if (DependencyService.Get<IConnectivityService>().GetSSID(false) == App.CurrentContext.CurrentPlateSettings.PlateWifiSSID) { LoadAsync(); }
 
                 }
                 catch (Exception ex)

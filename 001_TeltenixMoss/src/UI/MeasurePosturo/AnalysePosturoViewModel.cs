@@ -275,10 +275,12 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             get { return _currentPosition; }
             set
             {
-                // Per-foot figures are recomputed only when the position actually changes. Ratio
-                // properties are not raised here.
+                // Per-foot figures are recomputed only when the position actually changes.
                 if (Set(() => CurrentPosition, ref _currentPosition, value))
                 {
+                    RaisePropertyChanged(() => RatioLeft);
+                    RaisePropertyChanged(() => RatioRight);
+
                     RaisePropertyChanged(() => SurfaceLeft);
                     RaisePropertyChanged(() => AverageLeft);
                     RaisePropertyChanged(() => MaxLeft);
@@ -578,10 +580,10 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             }
             else
             {
-                // Disabling also stops playback. The SendPhotoMsg handler is not unregistered
-                // here; ReceivedMsg removes it.
+                // Disabling also stops playback and removes both handlers.
                 RunTimer = false;
                 Messenger.Default.Unregister<string>(this, ReceivedMsg);
+                Messenger.Default.Unregister<SendPhotoMsg>(this, ReceivePhoto);
                 messagereceiverActif = false;
             }
         }
@@ -604,7 +606,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             // Any string message removes the photo subscription and reloads the photo from the
             // capture before the command checks.
             Messenger.Default.Unregister<SendPhotoMsg>(this, ReceivePhoto);
-            PhotoFile = _measure.Captures[0].MediaFilename;
+            PhotoFile = _measure.Captures?[0].MediaFilename;
             // Only the measure currently selected in the app context acts on delete or print
             // requests.
             if ("DeleteMeasure" == msg && App.CurrentContext.CurrentMeasure.Id == Measure.Id)

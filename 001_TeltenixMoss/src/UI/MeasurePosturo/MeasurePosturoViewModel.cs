@@ -482,15 +482,15 @@ namespace Teltenix.Moss.UI.MeasurePosturo
                 try
                 {
                     // When the phone is not on the plate's network, the method tries to switch to
-                    // that network. After a successful switch it calls itself again to go through
-                    // the same-SSID branch. If ForceChoiceSSID keeps reporting success without the
-                    // SSID matching, the calls repeat without end.
+                    // that network. Once the phone is on it, it calls itself again to go through
+                    // the same-SSID branch; a switch still under way is checked by the
+                    // connectivity change (Loadavecdelay).
                     bool wifiOk = DependencyService.Get<IConnectivityService>().ForceChoiceSSID(App.CurrentContext.CurrentPlateSettings.PlateWifiSSID, false);
                     if (wifiOk == false)
                     {
                         Device.BeginInvokeOnMainThread(() => { Readytowork = false; });
                     }
-                    else
+                    else if (DependencyService.Get<IConnectivityService>().GetSSID(false) == App.CurrentContext.CurrentPlateSettings.PlateWifiSSID)
                     {
                         LoadAsync();
                     }

@@ -188,6 +188,7 @@ namespace Teltenix.Moss.UI.MeasureStatic
 			else
 			{
 				Messenger.Default.Unregister<string>(this, ReceivedMsg);
+				Messenger.Default.Unregister<SendPhotoMsg>(this, ReceivePhoto);
 				messagereceiverActif = false;
 			}
 
@@ -305,7 +306,8 @@ namespace Teltenix.Moss.UI.MeasureStatic
 		void ReceivedMsg(string msg)
 		{
 			Messenger.Default.Unregister<SendPhotoMsg>(this, ReceivePhoto);
-			PhotoFile = _measure.Captures[0].MediaFilename;
+			// Captures may still be loading.
+			PhotoFile = _measure.Captures?[0].MediaFilename;
 			if ("DeleteMeasure" == msg &&
 				App.CurrentContext.CurrentMeasure.Id == this.Measure.Id)
 			{

@@ -195,38 +195,46 @@ namespace Teltenix.Moss.UI.MeasureStatic
             
             // Créer la mesure
             DependencyService.Get<IConnectivitySocket>().Stop();
-            var measure = new Measure()
+            try
             {
-                Id = Guid.NewGuid(),
-                Type = MeasureType.Static,
-                Captures = new System.Collections.Generic.List<Capture>() { new Capture() },
-            };
+                var measure = new Measure()
+                {
+                    Id = Guid.NewGuid(),
+                    Type = MeasureType.Static,
+                    Captures = new System.Collections.Generic.List<Capture>() { new Capture() },
+                };
 
-            // ToList copies the frame sequence as it stands now, and the capture keeps that copy
-            // rather than the live source.
-            measure.Captures[0].Frames = BoardSource.Frames.ToList();
-            measure.Captures[0].MediaFilename = MediaFilename;
-            measure.Captures[0].BoardFilename = BoardFilename;
-            measure.Date = DateTime.Now;
+                // ToList copies the frame sequence as it stands now, and the capture keeps that copy
+                // rather than the live source.
+                measure.Captures[0].Frames = BoardSource.Frames.ToList();
+                measure.Captures[0].MediaFilename = MediaFilename;
+                measure.Captures[0].BoardFilename = BoardFilename;
+                measure.Date = DateTime.Now;
 
-            // The measure number is requested for this patient and distributor before the measure
-            // is added, so AddMeasure receives a numbered measure.
-            measure.Num = await DependencyService.Get<PatientService>().GetNumLock(Patient.Id,App.CurrentContext.CurrentPlateSettings.Distributor);
+                // The measure number is requested for this patient and distributor before the measure
+                // is added, so AddMeasure receives a numbered measure.
+                measure.Num = await DependencyService.Get<PatientService>().GetNumLock(Patient.Id,App.CurrentContext.CurrentPlateSettings.Distributor);
 
-            await DependencyService.Get<PatientService>().AddMeasure(Patient.Id, measure);
+                await DependencyService.Get<PatientService>().AddMeasure(Patient.Id, measure);
 
-            var measurePage = new MeasureCarousel.MeasureCarouselViewModel
-            {         
-                Position = 0
-            };
+                var measurePage = new MeasureCarousel.MeasureCarouselViewModel
+                {         
+                    Position = 0
+                };
 
-            // The current page is removed from the stack, so going back from the results does not
-            // return to a stopped measuring screen.
-            await DependencyService.Get<NavigationService>().Push(measurePage, NavigationOptions.RemoveCurrentFromNavigationStack);
- 
+                // The current page is removed from the stack, so going back from the results does not
+                // return to a stopped measuring screen.
+                await DependencyService.Get<NavigationService>().Push(measurePage, NavigationOptions.RemoveCurrentFromNavigationStack);
+            }
+            catch (Exception ex)
+            {
+                // A save that fails is shown, and the user can save again as after a cancel.
+                IsRegisteringPhoto = false;
+                BoardFilename = null;
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Traduction.Traduire("erreur"), ex.Message, Traduction.Traduire("ok"));
+            }
 
-            // The command is re-enabled only on the success and cancel paths. If an awaited call
-            // above throws, the save stays disabled.
+            // The command is re-enabled on every path.
             WriteInitiateNewCommand(true, SaveMeasureCmd);
         }
 
@@ -287,6 +295,8 @@ namespace Teltenix.Moss.UI.MeasureStatic
             }
             catch (Exception ex)
             {
+                // Not streaming after all: a connectivity change may load again.
+                Device.BeginInvokeOnMainThread(() => Readytowork = false);
                 // Affiche l'alerte
                 Device.BeginInvokeOnMainThread(async () => await DisplayAlertAndReloadSocket(ex));
             }

@@ -72,6 +72,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                         if (string.IsNullOrEmpty(this._newPatientWeight))
                         {
                             this.Patient.Weight = 0;
+                            this.SaveNewPatientDataAsync();
                         }
                         else
                         {
@@ -114,6 +115,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                         if (string.IsNullOrEmpty(this._newPatientShoeSize))
                         {
                             this.Patient.ShoeSize = 0;
+                            this.SaveNewPatientDataAsync();
                         }
                         else
                         {
@@ -143,6 +145,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                         if (string.IsNullOrEmpty(this._newPatientSize))
                         {
                             this.Patient.Size = 0;
+                            this.SaveNewPatientDataAsync();
                         }
                         else
                         {
@@ -267,8 +270,8 @@ namespace Teltenix.Moss.UI.PatientDetail
                     this.RaisePropertyChanged(() => this.IsLoaded);
 
                     // The loading and deletion run on a separate task so the dialog callback
-                    // returns at once; IsLoaded is then set back on the main thread because it
-                    // drives bound UI.
+                    // returns at once; the reload and IsLoaded then run on the main thread because
+                    // they drive bound UI.
                     new System.Threading.Tasks.Task(async () =>
                     {
                         // The captures are loaded from storage into the measure before deletion,
@@ -276,11 +279,11 @@ namespace Teltenix.Moss.UI.PatientDetail
                         measure.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(measure.Id.ToString(), "Captures");
 
                         await DependencyService.Get<PatientService>().DeleteMeasure(this.Patient.Id, measure);
-                        // Reload after deletion so Measures and the two visibility flags reflect
-                        // the remaining measures.
-                        this.Load();
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            // Reload after deletion so Measures and the two visibility flags reflect
+                            // the remaining measures.
+                            this.Load();
                             this.IsLoaded = true;
                             this.RaisePropertyChanged(() => this.IsLoaded);
                         });

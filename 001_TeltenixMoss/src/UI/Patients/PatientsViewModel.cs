@@ -220,19 +220,20 @@ namespace Teltenix.Moss.UI.Patients
 
         private async void LoadRegister()
         {
-            if (App.CurrentContext.CurrentUser == null)
+            if (App.CurrentContext.CurrentUser == null || !App.CurrentContext.CurrentUser.Logged)
             {
                 User _user = await DependencyService.Get<StorageService>().LoadObject<User>("User", null);
                 if (_user == null)
                 {
                     // With no stored user the list is cleared and marked as loaded, so the
-                    // empty-list state shows behind the registration page.
-                    Patients = null;
+                    // empty-list state shows behind the registration page. Both are bound, so
+                    // they change on the main thread.
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        Patients = null;
                         DependencyService.Get<NavigationService>().PushModal<RegisterViewModel>();
+                        IsLoaded = true;
                     });
-                    IsLoaded = true;
                 }
                 else
                 {

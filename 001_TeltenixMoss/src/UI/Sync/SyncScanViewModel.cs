@@ -213,7 +213,8 @@ namespace Teltenix.Moss.UI.Sync
                     string jsonText = JsonConvert.SerializeObject(patients);
                     SyncOk = await DependencyService.Get<IFileService>().SaveFileTxt("Synch.json", jsonText, null);
 
-                    if (await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Traduction.Traduire("del"), Traduction.Traduire("deldefinmessynchro"), Traduction.Traduire("yes"), Traduction.Traduire("no")))
+                    // Data is offered for deletion only once it has been exported.
+                    if (SyncOk && await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Traduction.Traduire("del"), Traduction.Traduire("deldefinmessynchro"), Traduction.Traduire("yes"), Traduction.Traduire("no")))
                     {
                         Text = Traduction.Traduire("delProcessing");
 
@@ -225,7 +226,7 @@ namespace Teltenix.Moss.UI.Sync
                 }
                 catch (Exception e)
                 {
-                    e.ToString();
+                    Text = Traduction.Traduire("transferKo") + e.Message;
                 }
             }
             else
@@ -258,7 +259,14 @@ namespace Teltenix.Moss.UI.Sync
             {
                 jsonscanInfo = obj.Text;
             }
-            ScanInformation scanInfo = JsonConvert.DeserializeObject<ScanInformation>(jsonscanInfo);
+            ScanInformation scanInfo = null;
+            try { scanInfo = JsonConvert.DeserializeObject<ScanInformation>(jsonscanInfo); } catch (JsonException) { }
+            // Not a badge of the software (no network name in it): scanning goes on.
+            if (scanInfo?.SSID == null)
+            {
+                Text = Traduction.Traduire("scansoft");
+                return;
+            }
 
             string ssid = DependencyService.Get<IConnectivityService>().GetSSID(true);
             if (string.IsNullOrEmpty(ssid))
