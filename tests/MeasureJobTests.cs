@@ -242,6 +242,8 @@ namespace Teltenix.Moss.Tests
                     }
                 }
                 Assert.Equal("127.0.0.1", app.Read<PlateSettings>(StorageNameConst.PlateSettings).IpAdresse);
+                Assert.Equal(205, socket.AskVersionSynch()); // the next query opens a new link
+                socket.Stop(); // as leaving a measure page does
 
                 await app.Main(() => vm.SleepCmd.Execute(null));
                 await app.Until(() => server.IsAsleep, 10, "plate asleep");

@@ -339,6 +339,8 @@ namespace Teltenix.Moss.Droid.Services
                 {
 
                     _socClient.Close();
+                    // The next command goes through Init, which opens a new socket.
+                    _isAlreadyInit = false;
                 }
 
             }
