@@ -62,14 +62,14 @@ namespace Teltenix.Moss.Droid.Services
                SocketOptionName.SendTimeout, 10000);
 
                 tempSocket.Connect(ipe);
-                Byte[] Maconnexion = Encoding.ASCII.GetBytes(data);
-                tempSocket.Send(Maconnexion);
+                Byte[] dataBytes = Encoding.ASCII.GetBytes(data);
+                tempSocket.Send(dataBytes);
             }
 
         }
 
         private IPAddress _ip = IPAddress.Parse("192.168.40.40");
-        private int _port = Convert.ToInt16("5001");
+        private int _port = 5001;
         private Socket _socClient = null;
         private AsyncCallback _pfnCallBack;
         private IAsyncResult _asynResult;
@@ -269,8 +269,7 @@ namespace Teltenix.Moss.Droid.Services
         {
             //Try to Ping an know IP on the network to validate that the user's network still work
             var pinger = new Ping();
-            PingReply reply;
-            reply = pinger.Send(_ip);
+            var reply = pinger.Send(_ip);
 
 
             if (reply.Status == IPStatus.Success)
@@ -332,7 +331,7 @@ namespace Teltenix.Moss.Droid.Services
         /// </summary>
         public void ReinitIP()
         {
-            _ip = System.Net.IPAddress.Parse(App.CurrentContext.CurrentPlateSettings.IpAdresse);
+            _ip = IPAddress.Parse(App.CurrentContext.CurrentPlateSettings.IpAdresse);
             if (_socClient != null)
             {
                 if (_socClient.Connected)
@@ -612,13 +611,12 @@ namespace Teltenix.Moss.Droid.Services
             {
                 if (_socClient.Connected)
                 {
-                    var theSockId = (CSocketPacket)asyn.AsyncState;
+                    var packet = (CSocketPacket)asyn.AsyncState;
 
-                    var iRx = 0;
-                    iRx = theSockId.thisSocket.EndReceive(asyn);
+                    var iRx = packet.thisSocket.EndReceive(asyn);
                     var databuffer = new byte[iRx];
 
-                    Array.Copy(theSockId.dataBuffer, databuffer, iRx);
+                    Array.Copy(packet.dataBuffer, databuffer, iRx);
 
                     // The flag is read for each chunk, so after a 0x12 reply sets it, the
                     // following chunks go to ProgressiveDownloadWork.
@@ -807,9 +805,9 @@ namespace Teltenix.Moss.Droid.Services
             var end = 0;
             for (var i = 0; i < frames.Count; i++)
             {
-                if (start == -1 && frames[i].MaxValue > 10)
+                if (start == -1 && frames[i].MaxValue > SeuilMin)
                     start = i;
-                if (frames[i].MaxValue > 10)
+                if (frames[i].MaxValue > SeuilMin)
                     end = i;
             }
             if (start >= 0 && end < frames.Count - 1)
@@ -840,13 +838,10 @@ namespace Teltenix.Moss.Droid.Services
 
                             //Version du logiciel
                             case 0x08:
-                                var a = _buffer[1] / 255.0;
                                 _buffer.Clear();
                                 break;
                             //Version de la FPGA
                             case 0x09:
-                                int version = _buffer[1];
-                                version.ToString();
                                 _buffer.Clear();
                                 break;
                             // Reponse de linformation de la plaque
@@ -939,14 +934,6 @@ namespace Teltenix.Moss.Droid.Services
                     _buffer.Clear();
 
                 }
-            }
-
-            //Detection du bit de fin d'envoi (Code 0XFF)
-            var nb = trame.Count();
-            if (nb > 3 && trame[nb - 3] == 0xFF && trame[nb - 2] == 0xFF)
-            {
-                // End transmission 
-                var c = trame[nb - 1];
             }
         }
     }

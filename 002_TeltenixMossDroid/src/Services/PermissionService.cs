@@ -19,7 +19,7 @@ namespace Teltenix.Moss.Droid.Services
 	{
 		static Context _context;
 		static AutoResetEvent autoEvent;
-		static bool parametreautoEvent;
+		static bool storagePermissionGranted;
 
 
 		public static void Init(Context context)
@@ -30,13 +30,13 @@ namespace Teltenix.Moss.Droid.Services
 
 		public bool Camerapermission()
 		{
-			bool permissionkey = false;
+			bool permissionGranted = false;
 
 			if (ContextCompat.CheckSelfPermission(_context, global::Android.Manifest.Permission.Camera) ==
 				Permission.Granted)
 			{
 
-				permissionkey = true;
+				permissionGranted = true;
 
 			}
 			else
@@ -49,7 +49,7 @@ namespace Teltenix.Moss.Droid.Services
 
 
 			}
-			return permissionkey;
+			return permissionGranted;
 
 		}
 
@@ -60,14 +60,14 @@ namespace Teltenix.Moss.Droid.Services
 		/// </summary>
 		public async Task<bool> StockagePermission()
 		{
-			bool permissionkey = false;
+			bool permissionGranted = false;
 
 			//verifier si y a la permission
 			if (ContextCompat.CheckSelfPermission(_context, global::Android.Manifest.Permission.WriteExternalStorage) ==
 				Permission.Granted)
 			{
 
-				permissionkey = true;
+				permissionGranted = true;
 
 			}
 			else
@@ -78,28 +78,28 @@ namespace Teltenix.Moss.Droid.Services
 
 
 				// Reset before the wait so an earlier answer cannot count as a grant.
-				parametreautoEvent = false;
+				storagePermissionGranted = false;
 				autoEvent = new AutoResetEvent(false);
 				if (await Task.Run(() => autoEvent.WaitOne(20000)))
 				{
-				  if (parametreautoEvent==true)
-						  permissionkey = true;
+				  if (storagePermissionGranted)
+						  permissionGranted = true;
 				}
 
 			}
-			return permissionkey;
+			return permissionGranted;
 
 		}
 
 		public bool MicrophonePermission()
 		{
-			bool permissionkey = false;
+			bool permissionGranted = false;
 
 			if (ContextCompat.CheckSelfPermission(_context, global::Android.Manifest.Permission.RecordAudio) ==
 				Permission.Granted)
 			{
 
-				permissionkey = true;
+				permissionGranted = true;
 
 			}
 			else
@@ -111,7 +111,7 @@ namespace Teltenix.Moss.Droid.Services
 
 			}
 
-			return permissionkey;
+			return permissionGranted;
 
 		}
 
@@ -125,7 +125,7 @@ namespace Teltenix.Moss.Droid.Services
 		{
 			if (autoEvent != null)
 			{
-				parametreautoEvent = etatpermission;
+				storagePermissionGranted = etatpermission;
 				autoEvent.Set();
 			}
 

@@ -24,21 +24,20 @@ namespace Teltenix.Moss.Droid.Services
         /// </summary>
         public void Print(Xamarin.Forms.WebView content)
         {
-            var renderer = Platform.CreateRenderer(content).ViewGroup.GetChildAt(0) as Android.Webkit.WebView;
-            if (_context != null && renderer != null)
+            var webView = Platform.CreateRenderer(content).ViewGroup.GetChildAt(0) as Android.Webkit.WebView;
+            if (_context != null && webView != null)
             {
-                var version = Build.VERSION.SdkInt;
-                var m_service = _context.GetSystemService(global::Android.Content.Context.PrintService) as PrintManager;
+                var printManager = _context.GetSystemService(global::Android.Content.Context.PrintService) as PrintManager;
                 // API 21 and later use the named adapter with default attributes; older levels use
                 // the parameterless adapter.
-                if ((int)version >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
-                    m_service.Print("Print", renderer.CreatePrintDocumentAdapter("Print"), new PrintAttributes.Builder().Build());
+                    printManager.Print("Print", webView.CreatePrintDocumentAdapter("Print"), new PrintAttributes.Builder().Build());
                 }
                 else
                 {
-                    m_service.Print("Print",
-                        renderer.CreatePrintDocumentAdapter(), null);
+                    printManager.Print("Print",
+                        webView.CreatePrintDocumentAdapter(), null);
                 }
 
             }
