@@ -4,8 +4,8 @@ namespace Teltenix.Moss.Models
 {
 
     /// <summary>
-    /// Delegate AyncTaskDelegate
+    /// Delegate AsyncTaskDelegate
     /// </summary>
-    public delegate Task AyncTaskDelegate();
+    public delegate Task AsyncTaskDelegate();
 
 }

@@ -4,8 +4,8 @@ namespace Teltenix.Moss.UI.MeasurePosturo {
     using Teltenix.Moss.Controls;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class MeasurePosturoView : Teltenix.Moss.Controls.ViewExtended {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MeasurePosturoView : ViewExtended {
         
         public MeasurePosturoView() {
             // Builds the controls declared in the XAML; their bindings resolve once a
