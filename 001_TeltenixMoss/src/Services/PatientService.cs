@@ -23,7 +23,7 @@ namespace Teltenix.Moss.Services
 
 		public async Task<List<Patient>> GetPatients()
 		{
-			var result = await DependencyService.Get<StorageService>().LoadObject<List<Patient>>("Patients");
+			var result = await DependencyService.Get<StorageService>().LoadObject<List<Patient>>(StorageNameConst.Patients);
 			// Returns null when the file is missing, empty or unreadable; otherwise newest
 			// activity first, and callers save this order back.
 			return result == null ? null : result.OrderByDescending(p => p.LastActivity).ToList();
@@ -31,7 +31,7 @@ namespace Teltenix.Moss.Services
 
 		public async Task SavePatients (List<Patient> patients)
 		{
-			await DependencyService.Get<StorageService>().SaveObject(patients, "Patients");
+			await DependencyService.Get<StorageService>().SaveObject(patients, StorageNameConst.Patients);
 		}
 
 		public async Task DeletePatient(Patient patient)
@@ -42,7 +42,7 @@ namespace Teltenix.Moss.Services
 				{
 					// Captures live in their own file, so they are reloaded before DeleteMeasure,
 					// which only deletes files listed on the measure.
-					var captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(lamesure.Id.ToString(), ("Captures"));
+					var captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(lamesure.Id.ToString(), StorageNameConst.Captures);
 
 					lamesure.Captures = captures;
 
@@ -102,7 +102,7 @@ namespace Teltenix.Moss.Services
 			await SavePatients(patients);
 			// The patient list is saved before the captures file, so a failure here leaves the
 			// measure stored without its captures.
-			await DependencyService.Get<StorageService>().SaveObject<List<Capture>>(measure.Captures, measure.Id.ToString(), ("Captures"));
+			await DependencyService.Get<StorageService>().SaveObject<List<Capture>>(measure.Captures, measure.Id.ToString(), StorageNameConst.Captures);
 			// The current patient becomes the freshly loaded copy, not the caller's object.
 			App.CurrentContext.CurrentPatient = patients[index];
 		}
@@ -137,7 +137,7 @@ namespace Teltenix.Moss.Services
 			var index1 = patients[index].Measures.IndexOf(patients[index].Measures.FirstOrDefault(m => m.Id == measure.Id));
 			patients[index].Measures[index1] = measure;
 			await SavePatients(patients);
-			await DependencyService.Get<StorageService>().SaveObject<List<Capture>>(measure.Captures, measure.Id.ToString(), ("Captures"));
+			await DependencyService.Get<StorageService>().SaveObject<List<Capture>>(measure.Captures, measure.Id.ToString(), StorageNameConst.Captures);
 			App.CurrentContext.CurrentPatient = patients[index];
 		}
 
@@ -153,7 +153,7 @@ namespace Teltenix.Moss.Services
 							// Android files sit in "Captures"; iOS files are deleted from the base
 							// folder.
 							if (Device.RuntimePlatform == Device.Android) {
-								await DependencyService.Get<StorageService> ().Delete (Path.GetFileName (lacapture.MediaFilename), ("Captures"));	
+								await DependencyService.Get<StorageService> ().Delete (Path.GetFileName (lacapture.MediaFilename), StorageNameConst.Captures);	
 							}
 
 							if (Device.RuntimePlatform == Device.iOS) {
@@ -174,7 +174,7 @@ namespace Teltenix.Moss.Services
 			// Save failures are swallowed, so the caller cannot tell whether the change was
 			// stored.
 			try
-			{	await DependencyService.Get<StorageService>().SaveObject<List<Capture>>(measure.Captures, measure.Id.ToString(), ("Captures"));
+			{	await DependencyService.Get<StorageService>().SaveObject<List<Capture>>(measure.Captures, measure.Id.ToString(), StorageNameConst.Captures);
 				await SavePatients(patients);
 
 			}
@@ -197,7 +197,7 @@ namespace Teltenix.Moss.Services
 						{
 							
 							if (Device.RuntimePlatform == Device.Android) {
-								await DependencyService.Get<StorageService> ().Delete (Path.GetFileName (lacapture.MediaFilename), ("Captures"));	
+								await DependencyService.Get<StorageService> ().Delete (Path.GetFileName (lacapture.MediaFilename), StorageNameConst.Captures);	
 							}
 
 							if (Device.RuntimePlatform == Device.iOS) {
@@ -208,7 +208,7 @@ namespace Teltenix.Moss.Services
 						{
 
 							if (Device.RuntimePlatform == Device.Android) {
-								await DependencyService.Get<StorageService> ().Delete (Path.GetFileName (lacapture.BoardFilename), ("Captures"));	
+								await DependencyService.Get<StorageService> ().Delete (Path.GetFileName (lacapture.BoardFilename), StorageNameConst.Captures);	
 							}
 
 							if (Device.RuntimePlatform == Device.iOS) {
@@ -219,12 +219,12 @@ namespace Teltenix.Moss.Services
 						// Runs once per capture; after the first pass the existence check in
 						// Delete makes it a no-op.
 						if (Device.RuntimePlatform == Device.Android) {
-							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString (), ("Captures"));	
+							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString (), StorageNameConst.Captures);	
 						}
 
 						// The captures file is saved under "Captures" on every platform.
 						if (Device.RuntimePlatform == Device.iOS) {
-							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString (), ("Captures"));
+							await DependencyService.Get<StorageService> ().Delete (measure.Id.ToString (), StorageNameConst.Captures);
 						}
 				}
 				catch (Exception)
@@ -236,11 +236,11 @@ namespace Teltenix.Moss.Services
 			// captures stay on disk.
 			if (measure.WhitePictureOne!=null)
 			{
-				await DependencyService.Get<StorageService>().Delete(measure.WhitePictureOne, ("Captures"));
+				await DependencyService.Get<StorageService>().Delete(measure.WhitePictureOne, StorageNameConst.Captures);
 			}
 			if (measure.WhitePictureTwo != null)
 			{
-				await DependencyService.Get<StorageService>().Delete(measure.WhitePictureTwo, ("Captures"));
+				await DependencyService.Get<StorageService>().Delete(measure.WhitePictureTwo, StorageNameConst.Captures);
 			}
 
 			}
@@ -275,7 +275,7 @@ namespace Teltenix.Moss.Services
 				{
 					foreach (var measure in leper.Measures)
 					{
-						var captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(measure.Id.ToString(), ("Captures"));
+						var captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(measure.Id.ToString(), StorageNameConst.Captures);
 
 						measure.Captures = captures;
 
@@ -289,14 +289,14 @@ namespace Teltenix.Moss.Services
 									{
 										// Unlike DeleteMeasure, every delete here goes to
 										// "Captures" on all platforms.
-										await DependencyService.Get<StorageService>().Delete(Path.GetFileName(lacapture.MediaFilename), ("Captures"));
+										await DependencyService.Get<StorageService>().Delete(Path.GetFileName(lacapture.MediaFilename), StorageNameConst.Captures);
 									}
 									if (lacapture.BoardFilename != null)
 									{
-										await DependencyService.Get<StorageService>().Delete(Path.GetFileName(lacapture.BoardFilename), ("Captures"));
+										await DependencyService.Get<StorageService>().Delete(Path.GetFileName(lacapture.BoardFilename), StorageNameConst.Captures);
 									}
 
-									await DependencyService.Get<StorageService>().Delete(measure.Id.ToString(), ("Captures"));
+									await DependencyService.Get<StorageService>().Delete(measure.Id.ToString(), StorageNameConst.Captures);
 								}
 								catch (Exception)
 								{
@@ -305,11 +305,11 @@ namespace Teltenix.Moss.Services
 							}
 							if (measure.WhitePictureOne != null)
 							{
-								await DependencyService.Get<StorageService>().Delete(measure.WhitePictureOne, ("Captures"));
+								await DependencyService.Get<StorageService>().Delete(measure.WhitePictureOne, StorageNameConst.Captures);
 							}
 							if (measure.WhitePictureTwo != null)
 							{
-								await DependencyService.Get<StorageService>().Delete(measure.WhitePictureTwo, ("Captures"));
+								await DependencyService.Get<StorageService>().Delete(measure.WhitePictureTwo, StorageNameConst.Captures);
 							}
 						}
 					}

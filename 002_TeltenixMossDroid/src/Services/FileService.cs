@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Teltenix.Moss.Models;
 using Teltenix.Moss.Services;
 
 [assembly: Xamarin.Forms.Dependency(typeof(Teltenix.Moss.Droid.Services.FileService))]
@@ -64,7 +65,7 @@ namespace Teltenix.Moss.Droid.Services
 
         public async Task<string> GetIllustrationsFolderPath()
         {
-            var folder = Path.Combine(await GetbaseFolderPath(true), "Captures");
+            var folder = Path.Combine(await GetbaseFolderPath(true), StorageNameConst.Captures);
             Directory.CreateDirectory(folder);
             return folder;
         }

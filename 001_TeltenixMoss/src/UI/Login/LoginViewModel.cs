@@ -67,7 +67,7 @@ namespace Teltenix.Moss.UI.Login
                 UserName = "";
             
             // Credentials are checked against the single object stored under the key "User".
-            var u = await DependencyService.Get<StorageService>().LoadObject<User>("User");
+            var u = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User);
 
 
             // Both fields must match the stored values exactly, with case counting; with no stored
@@ -78,7 +78,7 @@ namespace Teltenix.Moss.UI.Login
                 if(u.AutoLogin != AutoLogin)
                 {
                     u.AutoLogin = AutoLogin;
-                    await DependencyService.Get<StorageService>().SaveObject<User>(u,"User");
+                    await DependencyService.Get<StorageService>().SaveObject<User>(u,StorageNameConst.User);
                 }
 
                 u.Logged = true;

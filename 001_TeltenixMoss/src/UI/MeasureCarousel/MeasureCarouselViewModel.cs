@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Teltenix.Moss.Models;
+using Teltenix.Moss.Models.Messages;
 using Teltenix.Moss.Services;
 using PCLStorage;
 using Teltenix.Moss.UI.MeasureDynamic;
@@ -139,7 +140,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         private async void Print2PDF()
         {
             App.CurrentContext.CurrentPlateSettings.PrintSSID = "PDF";
-            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, "PlateSettings");
+            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
 			modereglage = false;
 			EcranBoutonWifi = false;
             Print(null);
@@ -161,7 +162,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                     if (newssif != "")
                     {
                         App.CurrentContext.CurrentPlateSettings.PrintSSID = newssif;
-                        await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, "PlateSettings");
+                        await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
                         AskChoiceWifi = false;
                         EcranBoutonWifi = false;
                         modereglage = false;
@@ -181,7 +182,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                         DependencyService.Get<IConnectivityService>().GetSSID() == App.CurrentContext.CurrentPlateSettings.PrintSSID)
                     {
                         App.CurrentContext.CurrentMeasure = Patient?.Measures[Position];
-                        Messenger.Default.Send("PrintMeasure");
+                        Messenger.Default.Send(GenericMsg.PrintMeasure);
                     }
                     else
                     {
@@ -190,7 +191,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                         if (DependencyService.Get<IConnectivityService>().ForceChoiceSSID(App.CurrentContext.CurrentPlateSettings.PrintSSID))
                         {
                             App.CurrentContext.CurrentMeasure = Patient?.Measures[Position];
-                            Messenger.Default.Send("PrintMeasure");
+                            Messenger.Default.Send(GenericMsg.PrintMeasure);
                         }
                         else
                         {
@@ -208,7 +209,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                 if (!DependencyService.Get<IConnectivityService>().GetSSID().Equals(App.CurrentContext.CurrentPlateSettings.PlateWifiSSID))
                 {
                     App.CurrentContext.CurrentMeasure = Patient?.Measures[Position];
-                    Messenger.Default.Send("PrintMeasure");
+                    Messenger.Default.Send(GenericMsg.PrintMeasure);
                 }
             }
 
@@ -264,7 +265,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         {
             App.CurrentContext.CurrentMeasure = Patient?.Measures[Position];
             PositionGlob = 0;
-            Messenger.Default.Send("DeleteMeasure");
+            Messenger.Default.Send(GenericMsg.DeleteMeasure);
         }
 
         /// <summary>
@@ -273,7 +274,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         public override void OnAppearing()
         {
             AsyncRun((Action)(() => { this.LoadAsync(); }));
-            MessagingCenter.Subscribe<ViewModelExtended>(this, "MeasureChanged", this.MeasureChanged);
+            MessagingCenter.Subscribe<ViewModelExtended>(this, GenericMsg.MeasureChanged, this.MeasureChanged);
             if (Measures != null) {
 				foreach(object az in Measures) {
 				    if(az.GetType()==typeof(AnalyseStaticViewModel)) {
@@ -298,7 +299,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         /// </summary>
         public override void OnDisappearing()
         {
-            MessagingCenter.Unsubscribe<ViewModelExtended>(this, "MeasureChanged");
+            MessagingCenter.Unsubscribe<ViewModelExtended>(this, GenericMsg.MeasureChanged);
             foreach (object az in Measures) { 
                 if (az.GetType()==typeof(AnalyseStaticViewModel)) { 
                     if (!((AnalyseStaticViewModel)az).PrintAsked) { 
@@ -362,7 +363,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                 var m = Patient?.Measures[Position]; 
                 var measure = m; 
 			    measure.Captures = await DependencyService.Get<StorageService>(). 
-						LoadObject<List<Capture>>(m.Id.ToString(), "Captures"); 
+						LoadObject<List<Capture>>(m.Id.ToString(), StorageNameConst.Captures); 
 			    if (m.Type==MeasureType.Static) { 
 					Measures.Add(new AnalyseStaticViewModel(m,false,false));
 			    } else if (m.Type==MeasureType.Dynamic) { 
@@ -404,7 +405,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                 var m2 = Patient?.Measures[uu];
                 var measure2 = m2;
                 measure2.Captures = await DependencyService.Get<StorageService>().
-                         LoadObject<List<Capture>>(m2.Id.ToString(), "Captures");
+                         LoadObject<List<Capture>>(m2.Id.ToString(), StorageNameConst.Captures);
                 if (m2.Type == MeasureType.Static)
                 {
                     ii.Add(new AnalyseStaticViewModel(m2, true, true));

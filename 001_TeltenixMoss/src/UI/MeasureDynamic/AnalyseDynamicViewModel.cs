@@ -422,14 +422,14 @@ namespace Teltenix.Moss.UI.MeasureDynamic
 
         void ReceivedMsg(string msg)
         {
-            if ("DeleteMeasure" == msg)
+            if (GenericMsg.DeleteMeasure == msg)
             {
                 // Messages are broadcast to every registered view model, so each one acts only on
                 // the current measure.
                 if (App.CurrentContext.CurrentMeasure.Id == Measure.Id)
                     Delete();
             }
-            if ("PrintMeasure" == msg)
+            if (GenericMsg.PrintMeasure == msg)
             {
                 if (App.CurrentContext.CurrentMeasure.Id == Measure.Id)
                 {
@@ -663,7 +663,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
         {
             WriteInitiateNewCommand(false, DeleteCmd);
             await DependencyService.Get<PatientService>().DeleteMeasure(Patient.Id, Measure);
-            MessagingCenter.Instance.Send<ViewModelExtended>(this, "MeasureChanged");
+            MessagingCenter.Instance.Send<ViewModelExtended>(this, GenericMsg.MeasureChanged);
             WriteInitiateNewCommand(true, DeleteCmd);
 
 
@@ -677,7 +677,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
             // Replaces Captures on the same Measure instance, so any holder of that object sees
             // the loaded list.
             var temp = _measure;
-            temp.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(_measure.Id.ToString(), "Captures");
+            temp.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(_measure.Id.ToString(), StorageNameConst.Captures);
             _measure = temp;
             RaisePropertyChanged(() => BoardSourceLeft);
             RaisePropertyChanged(() => BoardSourceRight);

@@ -507,7 +507,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
                 else
                 {
                     App.CurrentContext.CurrentPlateSettings.PlateWifiSSID = DependencyService.Get<IConnectivityService>().GetSSID(false);
-                    await DependencyService.Get<StorageService>().SaveObject<PlateSettings>(App.CurrentContext.CurrentPlateSettings, "PlateSettings");
+                    await DependencyService.Get<StorageService>().SaveObject<PlateSettings>(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
                     modereglage = false;
                 }
             }
@@ -570,12 +570,12 @@ namespace Teltenix.Moss.UI.MeasureDynamic
             // Settings come from memory, then from storage, and fall back to a default of 1 s at
             // 100 Hz, which is saved. For example, the text then reads " 1 sec _ 100 Hz".
             if (App.CurrentContext.CurrentSettingDynamic == null)
-                App.CurrentContext.CurrentSettingDynamic = await DependencyService.Get<StorageService>().LoadObject<Models.SettingMeasure>("SettingDynamic");
+                App.CurrentContext.CurrentSettingDynamic = await DependencyService.Get<StorageService>().LoadObject<Models.SettingMeasure>(StorageNameConst.SettingDynamic);
 
                 if (App.CurrentContext.CurrentSettingDynamic == null)
                 {
                     App.CurrentContext.CurrentSettingDynamic = new Models.SettingMeasure() { Duration = 1, Freq = 100 };
-                    await DependencyService.Get<StorageService>().SaveObject<Models.SettingMeasure>(App.CurrentContext.CurrentSettingDynamic, "SettingDynamic");
+                    await DependencyService.Get<StorageService>().SaveObject<Models.SettingMeasure>(App.CurrentContext.CurrentSettingDynamic, StorageNameConst.SettingDynamic);
                 }
                 SettingsText = $" {App.CurrentContext.CurrentSettingDynamic.Duration} sec _ {App.CurrentContext.CurrentSettingDynamic.Freq} Hz";
             

@@ -62,7 +62,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
             App.CurrentContext.CurrentSettingDynamic.Freq = Convert.ToInt32(FrequencySelected.Replace("Hz", ""));
             // Saved under the key "SettingDynamic" before the modal closes, so the values are
             // stored even when the screen is gone.
-            await DependencyService.Get<StorageService>().SaveObject<SettingMeasure>(App.CurrentContext.CurrentSettingDynamic, "SettingDynamic");
+            await DependencyService.Get<StorageService>().SaveObject<SettingMeasure>(App.CurrentContext.CurrentSettingDynamic, StorageNameConst.SettingDynamic);
             DependencyService.Get<NavigationService>().PopModal();
         }
 

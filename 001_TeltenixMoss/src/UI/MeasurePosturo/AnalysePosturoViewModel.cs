@@ -404,7 +404,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             var res = _measure;
             var caps =
                 await DependencyService.Get<StorageService>()
-                    .LoadObject<List<Capture>>(_measure.Id.ToString(), "Captures");
+                    .LoadObject<List<Capture>>(_measure.Id.ToString(), StorageNameConst.Captures);
             res.Captures = caps;
 
             RaisePropertyChanged(() => BoardSource);
@@ -609,13 +609,13 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             PhotoFile = _measure.Captures?[0].MediaFilename;
             // Only the measure currently selected in the app context acts on delete or print
             // requests.
-            if ("DeleteMeasure" == msg && App.CurrentContext.CurrentMeasure.Id == Measure.Id)
+            if (GenericMsg.DeleteMeasure == msg && App.CurrentContext.CurrentMeasure.Id == Measure.Id)
             {
                 Delete();
                 return;
             }
 
-            if ("PrintMeasure" == msg && App.CurrentContext.CurrentMeasure.Id == Measure.Id)
+            if (GenericMsg.PrintMeasure == msg && App.CurrentContext.CurrentMeasure.Id == Measure.Id)
             {
                 Print();
                 PrintAsked = false;
@@ -628,7 +628,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             WriteInitiateNewCommand(false, DeleteCmd);
             await DependencyService.Get<PatientService>().DeleteMeasure(Patient.Id, Measure);
             // Announces the change to other pages, which refresh their measure lists.
-            MessagingCenter.Instance.Send<ViewModelExtended>(this, "MeasureChanged");
+            MessagingCenter.Instance.Send<ViewModelExtended>(this, GenericMsg.MeasureChanged);
 
             WriteInitiateNewCommand(true, DeleteCmd);
         }

@@ -447,7 +447,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
                 if (modereglage)
                 {
                     App.CurrentContext.CurrentPlateSettings.PlateWifiSSID = DependencyService.Get<IConnectivityService>().GetSSID(false);
-                    await DependencyService.Get<StorageService>().SaveObject<PlateSettings>(App.CurrentContext.CurrentPlateSettings, "PlateSettings");
+                    await DependencyService.Get<StorageService>().SaveObject<PlateSettings>(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
                     modereglage = false;
                 }
                 else
@@ -514,7 +514,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             // The settings are taken first from memory, then from storage. If neither has them, a
             // default of 5 s at 5 Hz is created and saved so that later loads find it.
             if (App.CurrentContext.CurrentSettingPosturo == null)
-                App.CurrentContext.CurrentSettingPosturo = await DependencyService.Get<StorageService>().LoadObject<SettingMeasure>("SettingPosturo");
+                App.CurrentContext.CurrentSettingPosturo = await DependencyService.Get<StorageService>().LoadObject<SettingMeasure>(StorageNameConst.SettingPosturo);
             if (App.CurrentContext.CurrentSettingPosturo == null)
             {
                 App.CurrentContext.CurrentSettingPosturo = new SettingMeasure()
@@ -522,7 +522,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
                     Duration = 5,
                     Freq = 5
                 };
-                await DependencyService.Get<StorageService>().SaveObject<SettingMeasure>(App.CurrentContext.CurrentSettingPosturo, "SettingPosturo");
+                await DependencyService.Get<StorageService>().SaveObject<SettingMeasure>(App.CurrentContext.CurrentSettingPosturo, StorageNameConst.SettingPosturo);
             }
             SettingsText = String.Format("{0} sec _ {1} Hz", App.CurrentContext.CurrentSettingPosturo.Duration, App.CurrentContext.CurrentSettingPosturo.Freq);
         }

@@ -75,7 +75,7 @@ namespace Teltenix.Moss.UI.MeasurePosturo
             App.CurrentContext.CurrentSettingPosturo.Freq = Convert.ToInt32(FrequencySelected.Replace("Hz", ""));
             // The screen closes only after the save is awaited. The settings are stored under the
             // "SettingPosturo" key.
-            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentSettingPosturo, "SettingPosturo");
+            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentSettingPosturo, StorageNameConst.SettingPosturo);
             DependencyService.Get<NavigationService>().PopModal();
         }
 

@@ -308,12 +308,12 @@ namespace Teltenix.Moss.UI.MeasureStatic
 			Messenger.Default.Unregister<SendPhotoMsg>(this, ReceivePhoto);
 			// Captures may still be loading.
 			PhotoFile = _measure.Captures?[0].MediaFilename;
-			if ("DeleteMeasure" == msg &&
+			if (GenericMsg.DeleteMeasure == msg &&
 				App.CurrentContext.CurrentMeasure.Id == this.Measure.Id)
 			{
 				Delete();
 			}
-			if ("PrintMeasure" == msg &&
+			if (GenericMsg.PrintMeasure == msg &&
 				App.CurrentContext.CurrentMeasure.Id == this.Measure.Id)
 			{
 				this.PrintAsked = true;
@@ -325,7 +325,7 @@ namespace Teltenix.Moss.UI.MeasureStatic
 		{
 			this.Measure.Captures =
 				await DependencyService.Get<StorageService>()
-					.LoadObject<List<Capture>>(_measure.Id.ToString(), "Captures");
+					.LoadObject<List<Capture>>(_measure.Id.ToString(), StorageNameConst.Captures);
 			RaisePropertyChanged("Frame");
 			RaisePropertyChanged(() => Measure);
 			PhotoFile = _measure.Captures[0].MediaFilename;
@@ -336,7 +336,7 @@ namespace Teltenix.Moss.UI.MeasureStatic
 		{
 			WriteInitiateNewCommand(false, DeleteCmd);
 			await DependencyService.Get<PatientService>().DeleteMeasure(Patient.Id, this.Measure);
-			MessagingCenter.Instance.Send<ViewModelExtended>(this, "MeasureChanged");
+			MessagingCenter.Instance.Send<ViewModelExtended>(this, GenericMsg.MeasureChanged);
 			WriteInitiateNewCommand(true, DeleteCmd);
 		}
 

@@ -264,7 +264,7 @@ namespace Teltenix.Moss.UI.MeasureStatic
                App.CurrentContext.CurrentPlateSettings.PlateWifiSSID = DependencyService.Get<IConnectivityService>().GetSSID(true);
 
                 await DependencyService.Get<StorageService>().SaveObject(
-                                       App.CurrentContext.CurrentPlateSettings, "PlateSettings", null); modereglage = false;
+                                       App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings, null); modereglage = false;
             }
         }
         private void OpenCamera(object obj)
@@ -330,7 +330,7 @@ namespace Teltenix.Moss.UI.MeasureStatic
 
                            App.CurrentContext.CurrentPlateSettings.PlateWifiSSID = nomeuble;
                             await DependencyService.Get<StorageService>().SaveObject(
-                            App.CurrentContext.CurrentPlateSettings, "PlateSettings",null);
+                            App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings,null);
                             modereglage = false;
                         }
                         else

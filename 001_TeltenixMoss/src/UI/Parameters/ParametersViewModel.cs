@@ -108,7 +108,7 @@ namespace Teltenix.Moss.UI.Parameters
             App.CurrentContext.CurrentPlateSettings.IpAdresse = "192.168.0.1";
             // The new address is saved under the "PlateSettings" key before the socket is
             // reinitialised, so the stored settings already hold it when ReinitIP runs.
-            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, "PlateSettings");
+            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
             DependencyService.Get<IConnectivitySocket>().ReinitIP();
             Application.Current.MainPage.DisplayAlert(Traduction.Traduire("infos"), "", Traduction.Traduire("ok"));
         }
@@ -116,7 +116,7 @@ namespace Teltenix.Moss.UI.Parameters
         private async void Ip40()
         {
             App.CurrentContext.CurrentPlateSettings.IpAdresse = "192.168.40.40";
-            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, "PlateSettings");
+            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
             DependencyService.Get<IConnectivitySocket>().ReinitIP();
             Application.Current.MainPage.DisplayAlert(Traduction.Traduire("infos"), "", Traduction.Traduire("ok"));
         }
@@ -164,7 +164,7 @@ namespace Teltenix.Moss.UI.Parameters
             // AutoLogin is cleared and saved under "User" before CurrentUser is nulled, since the
             // save needs the user object.
             App.CurrentContext.CurrentUser.AutoLogin = false;
-            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentUser, "User");
+            await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentUser, StorageNameConst.User);
             // From here Username cannot be read until a new user is set.
             App.CurrentContext.CurrentUser = null;
             await DependencyService.Get<NavigationService>().PopToRoot();

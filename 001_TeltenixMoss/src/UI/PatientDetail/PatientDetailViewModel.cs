@@ -276,7 +276,7 @@ namespace Teltenix.Moss.UI.PatientDetail
                     {
                         // The captures are loaded from storage into the measure before deletion,
                         // keyed by the measure Id and the "Captures" name.
-                        measure.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(measure.Id.ToString(), "Captures");
+                        measure.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(measure.Id.ToString(), StorageNameConst.Captures);
 
                         await DependencyService.Get<PatientService>().DeleteMeasure(this.Patient.Id, measure);
                         Device.BeginInvokeOnMainThread(() =>

@@ -222,7 +222,7 @@ namespace Teltenix.Moss.UI.Patients
         {
             if (App.CurrentContext.CurrentUser == null || !App.CurrentContext.CurrentUser.Logged)
             {
-                User _user = await DependencyService.Get<StorageService>().LoadObject<User>("User", null);
+                User _user = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User, null);
                 if (_user == null)
                 {
                     // With no stored user the list is cleared and marked as loaded, so the
@@ -268,7 +268,7 @@ namespace Teltenix.Moss.UI.Patients
             {
                 // Saved plate settings are loaded once and kept in the context. A new instance is
                 // used when nothing is stored.
-                PlateSettings mabenne = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>("PlateSettings", null);
+                PlateSettings mabenne = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>(StorageNameConst.PlateSettings, null);
                 if (mabenne != null)
                 {
                     App.CurrentContext.CurrentPlateSettings = mabenne;

@@ -26,7 +26,7 @@ namespace Teltenix.Moss.UI.Register
 		    if (UserName == null) UserName = "";
 		    User u = new User()  { UserName = UserName, Password = Password, AutoLogin = AutoLogin };
 		   
-            await DependencyService.Get<StorageService>().SaveObject(u, "User");
+            await DependencyService.Get<StorageService>().SaveObject(u, StorageNameConst.User);
 
 			App.CurrentContext.CurrentUser = u;
 			App.CurrentContext.CurrentUser.Logged = true;

@@ -16,7 +16,7 @@ namespace Teltenix.Moss.UI.SplashScreen
         async void LoadAsync()
         {
             App.CurrentContext.CurrentSoftSettings = new SoftSettings();
-            PlateSettings ps = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>("PlateSettings", null);
+            PlateSettings ps = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>(StorageNameConst.PlateSettings, null);
             if (ps != null)
             {
                 App.CurrentContext.CurrentPlateSettings = ps;
@@ -25,7 +25,7 @@ namespace Teltenix.Moss.UI.SplashScreen
             {
                 App.CurrentContext.CurrentPlateSettings = new PlateSettings();
             }
-            User _user = await DependencyService.Get<StorageService>().LoadObject<User>("User", null);
+            User _user = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User, null);
 
             if (_user == null)
             {

@@ -193,7 +193,7 @@ namespace Teltenix.Moss.UI.Sync
                         for (int indexmeasure = 0; indexmeasure < patients[indexpatient].Measures.Count(); indexmeasure++)
                         {
                             List<Capture> capturedatas = new List<Capture> { };
-                            capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), "Captures");
+                            capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), StorageNameConst.Captures);
                             patients[indexpatient].Measures[indexmeasure].CapturesDTO = new List<CaptureDTO> { };
                             foreach (Capture c in capturedatas)
                             {
@@ -294,7 +294,7 @@ namespace Teltenix.Moss.UI.Sync
                     for (int indexmeasure = 0; indexmeasure < patients[indexpatient].Measures.Count(); indexmeasure++)
                     {
                         List<Capture> capturedatas = new List<Capture> { };
-                        capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), "Captures");
+                        capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), StorageNameConst.Captures);
                         patients[indexpatient].Measures[indexmeasure].CapturesDTO = new List<CaptureDTO> { };
                         foreach (Capture c in capturedatas)
                         {
