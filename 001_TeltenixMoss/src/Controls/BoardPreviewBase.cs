@@ -121,16 +121,16 @@ namespace Teltenix.Moss.Controls
             var decalagex = 0;
             var decalagey = 0;
             int largeurbitmap = info.Width;
-            int largeurbitmap0 = info.Height;
-            if (largeurbitmap > largeurbitmap0)
+            int hauteurbitmap = info.Height;
+            if (largeurbitmap > hauteurbitmap)
             {
-                decalagex = (int)((largeurbitmap - largeurbitmap0) / 2.0);
-                largeurbitmap = largeurbitmap0;
+                decalagex = (int)((largeurbitmap - hauteurbitmap) / 2.0);
+                largeurbitmap = hauteurbitmap;
             }
-            if (largeurbitmap < largeurbitmap0)
+            if (largeurbitmap < hauteurbitmap)
             {
-                decalagey = (int)((largeurbitmap0 - largeurbitmap) / 2.0);
-                largeurbitmap0 = largeurbitmap;
+                decalagey = (int)((hauteurbitmap - largeurbitmap) / 2.0);
+                hauteurbitmap = largeurbitmap;
             }
             // Kept for the pinch handler, which turns the normalised gesture origin into pixels
             // with it.
@@ -165,22 +165,22 @@ namespace Teltenix.Moss.Controls
 
             if (DisplayLineHelper)
             {
-                paint.Color = SKColors.DimGray.WithAlpha((byte)110);
+                paint.Color = SKColors.DimGray.WithAlpha(110);
                 {
                     // Dashes are 10 px on and 10 px off. The guide lines sit at 70%, 80% and 90%
                     // of the square's height.
                     using var dash = SKPathEffect.CreateDash(new float[] { 10, 10 }, 20);
                     paint.PathEffect = dash;
-                    _canvas.DrawLine(decalagex, Convert.ToSingle((largeurbitmap0 * 0.7) + decalagey), (float)(largeurbitmap + decalagex), Convert.ToSingle((largeurbitmap0 * 0.7) + decalagey), paint);
-                    _canvas.DrawLine(decalagex, Convert.ToSingle((largeurbitmap0 * 0.8) + decalagey), (float)(largeurbitmap + decalagex), Convert.ToSingle((largeurbitmap0 * 0.8) + decalagey), paint);
-                    _canvas.DrawLine(decalagex, Convert.ToSingle((largeurbitmap0 * 0.9) + decalagey), (float)(largeurbitmap + decalagex), Convert.ToSingle((largeurbitmap0 * 0.9) + decalagey), paint);
+                    _canvas.DrawLine(decalagex, Convert.ToSingle((hauteurbitmap * 0.7) + decalagey), largeurbitmap + decalagex, Convert.ToSingle((hauteurbitmap * 0.7) + decalagey), paint);
+                    _canvas.DrawLine(decalagex, Convert.ToSingle((hauteurbitmap * 0.8) + decalagey), largeurbitmap + decalagex, Convert.ToSingle((hauteurbitmap * 0.8) + decalagey), paint);
+                    _canvas.DrawLine(decalagex, Convert.ToSingle((hauteurbitmap * 0.9) + decalagey), largeurbitmap + decalagex, Convert.ToSingle((hauteurbitmap * 0.9) + decalagey), paint);
                     paint.PathEffect = null;
                 }
 
             }
             // One cell per point. For example, a 1080 px side and 48 rows give 22.5 px, used for
             // both point spacing and stroke width.
-            var smallerpointsize = (float)(Convert.ToSingle(largeurbitmap0) / matrice.GetLength(0));
+            var smallerpointsize = Convert.ToSingle(hauteurbitmap) / matrice.GetLength(0);
             var smallerlinesize = smallerpointsize;
             // Used as the marker radius. It falls back to the cell size when there are no passes,
             // so the circles never shrink to zero.
@@ -349,7 +349,7 @@ namespace Teltenix.Moss.Controls
             }
             if (nbinterpol == 2)
             {
-                distortion = 0.003; ;
+                distortion = 0.003;
             }
             if (nbinterpol > 2)
             {
@@ -376,14 +376,14 @@ namespace Teltenix.Moss.Controls
             }
             if (nbinterpol == 2)
             {
-                distortion = 0.035; ;
+                distortion = 0.035;
             }
             if (nbinterpol >= 3)
             {
                 distortion = 0.04;
             }
 
-            var positionrelative = ((double)valeursource / taillemat) * LargeurDuBitmap;
+            var positionrelative = (valeursource / taillemat) * LargeurDuBitmap;
             return ((float)(positionrelative + distortion * positionrelative));
         }
 
@@ -461,30 +461,30 @@ namespace Teltenix.Moss.Controls
             if (!Double.IsInfinity(hue))
             {
                 hue = 255 - hue;
-                var test = Convert.ToInt32(Math.Floor(hue / 60)) % 6;
+                var sector = Convert.ToInt32(Math.Floor(hue / 60)) % 6;
                 var f = hue / 60 - Math.Floor(hue / 60);
                 // Convert.ToByte rounds rather than truncates, and f stays in [0,1), so these stay
                 // within 0..255.
                 var v = Convert.ToByte(255 * (1 - f));
                 var t = Convert.ToByte(255 * f);
 
-                if (test == 0)
+                if (sector == 0)
                 {
                     return (Color.FromRgba(_v, t, _p, _transparbar).ToSKColor());
                 }
-                if (test == 1)
+                if (sector == 1)
                 {
                     return (Color.FromRgba(v, _v, _p, _transparbar).ToSKColor());
                 }
-                if (test == 2)
+                if (sector == 2)
                 {
                     return (Color.FromRgba(_p, _v, t, _transparbar).ToSKColor());
                 }
-                if (test == 3)
+                if (sector == 3)
                 {
                     return (Color.FromRgba(_p, v, _v, _transparbar).ToSKColor());
                 }
-                if (test == 4)
+                if (sector == 4)
                 {
                     return (Color.FromRgba(t, _p, _v, _transparbar).ToSKColor());
                 }
@@ -513,8 +513,8 @@ namespace Teltenix.Moss.Controls
         }
 
         /// <summary>
-        /// Builds the lookup table from 19 gradients. Each loop of 100 steps moves tabindex on
-        /// every 20 steps, so one slot keeps the colours at 20, 40, 60, 80 and 100%. Slots 1..95
+        /// Builds the lookup table from 20 gradients. Each loop of 100 steps moves tabindex on
+        /// every 20 steps, so one slot keeps the colours at 20, 40, 60, 80 and 100%. Slots 1..100
         /// get filled, and slot 0 stays at its default.
         /// </summary>
         private SKColor[] GenerePalette()
@@ -522,11 +522,11 @@ namespace Teltenix.Moss.Controls
         {
             SKColor[] tabcol = new SKColor[256];
             int tabindex = 1;
-            int penis = 20;
+            int stepsPerSlot = 20;
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(85), new SKColor(255), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -534,7 +534,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(255), new SKColor(24831), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -542,7 +542,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(24831), new SKColor(37068), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -550,7 +550,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(37068), new SKColor(6316287), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -558,7 +558,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(6316287), new SKColor(11184895), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -566,7 +566,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(11184895), new SKColor(5621162), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -574,7 +574,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(5621162), new SKColor(49168), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -582,7 +582,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(49168), new SKColor(53280), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -590,7 +590,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(53280), new SKColor(5629781), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -599,7 +599,7 @@ namespace Teltenix.Moss.Controls
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(5629781), new SKColor(65280), i);
                 // 0x00FF00
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -607,7 +607,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(65280), new SKColor(11206570), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -615,7 +615,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(11206570), new SKColor(13958997), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -623,7 +623,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(13958997), new SKColor(16776960), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -632,7 +632,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] =  DegradeCouleur(new SKColor(16776960), new SKColor(16776960), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -640,7 +640,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(16776960), new SKColor(16765952), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -649,7 +649,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(16765952), new SKColor(16755200), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -658,7 +658,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(16755200), new SKColor(16748544), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -667,7 +667,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] =  DegradeCouleur(new SKColor(16748544), new SKColor(16737536), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -676,7 +676,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(16737536), new SKColor(14495744), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -685,7 +685,7 @@ namespace Teltenix.Moss.Controls
             for (int i = 1; i <= 100; i += 1)
             {
                 tabcol[tabindex] = DegradeCouleur(new SKColor(14495744), new SKColor(16711680), i);
-                if (i % penis == 0)
+                if (i % stepsPerSlot == 0)
                 {
                     tabindex += 1;
                 }
@@ -723,16 +723,16 @@ namespace Teltenix.Moss.Controls
             PaletteCouleurs = GenerePalette();
              Refresh();
             PaintSurface += BoardPreview_PaintSurface;
-            var mtt = new TapGestureRecognizer();
-            mtt.NumberOfTapsRequired = 2;
-            mtt.Tapped += TapGesture_Tapped;
-            GestureRecognizers.Add(mtt);
-            var jj = new PinchGestureRecognizer();
-            jj.PinchUpdated += PinchGesture_PinchUpdated;
-            GestureRecognizers.Add(jj);
-            var pp = new PanGestureRecognizer();
-            pp.PanUpdated += PanGesture_PanUpdated;
-            GestureRecognizers.Add(pp);
+            var tapGesture = new TapGestureRecognizer();
+            tapGesture.NumberOfTapsRequired = 2;
+            tapGesture.Tapped += TapGesture_Tapped;
+            GestureRecognizers.Add(tapGesture);
+            var pinchGesture = new PinchGestureRecognizer();
+            pinchGesture.PinchUpdated += PinchGesture_PinchUpdated;
+            GestureRecognizers.Add(pinchGesture);
+            var panGesture = new PanGestureRecognizer();
+            panGesture.PanUpdated += PanGesture_PanUpdated;
+            GestureRecognizers.Add(panGesture);
         }
         public void PanGesture_PanUpdated(object sender, PanUpdatedEventArgs e)
         {
@@ -748,10 +748,10 @@ namespace Teltenix.Moss.Controls
                         // compound on every update.
                         var diffX = (float)(e.TotalX) * _screenScale;
                         var diffY = (float)(e.TotalY) * _screenScale;
-                        var text = SKMatrix.MakeTranslation(diffX, diffY);
+                        var translation = SKMatrix.MakeTranslation(diffX, diffY);
                         // The translation goes after the stored matrix, so panning moves the
                         // already-zoomed view.
-                        SKMatrix.Concat(ref _m, ref text, ref _startPanM);
+                        SKMatrix.Concat(ref _m, ref translation, ref _startPanM);
                         InvalidateSurface();
                         break;
                     case GestureStatus.Completed:
@@ -884,13 +884,13 @@ namespace Teltenix.Moss.Controls
 
         public string TapOK
         {
-            get { return (string)GetValue(TappedOK); }
-            set { SetValue(TappedOK, value); }
+            get { return (string)GetValue(TapOKProperty); }
+            set { SetValue(TapOKProperty, value); }
         }
         /// <summary>
         /// Bindable backing store for TapOK. It defaults to "True".
         /// </summary>
-        public static readonly BindableProperty TappedOK = BindableProperty.Create("TapOK", typeof(string), typeof(string), "True", BindingMode.TwoWay);
+        public static readonly BindableProperty TapOKProperty = BindableProperty.Create("TapOK", typeof(string), typeof(string), "True", BindingMode.TwoWay);
 
     }
 }

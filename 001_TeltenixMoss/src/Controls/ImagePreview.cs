@@ -44,7 +44,7 @@ namespace Teltenix.Moss.Controls
         /// Gestures act only while TapOK is exactly the string "True". The default enables them,
         /// and any other text, "true" included, disables them.
         /// </summary>
-        public static readonly BindableProperty TappedOK =
+        public static readonly BindableProperty TapOKProperty =
 
             BindableProperty.Create(nameof(TapOK),
                                     typeof(string),
@@ -82,7 +82,7 @@ namespace Teltenix.Moss.Controls
         private double startScale = 1;
 
         /// <summary>
-        /// Pan distances are multiplied by this factor, which stays 1 in the shown code.
+        /// Pan distances are multiplied by this factor, which is never changed from 1.
         /// </summary>
         private float _screenScale = 1;
 
@@ -189,7 +189,7 @@ namespace Teltenix.Moss.Controls
                 _startPinchM = SKMatrix.MakeIdentity();
                 // A scale of 1 is the identity, so _m becomes the identity and both zoom and pan
                 // are reset.
-                SKMatrix zoom = SKMatrix.MakeScale((float)1, (float)1, 0.5f, 0.5f);
+                SKMatrix zoom = SKMatrix.MakeScale(1f, 1f, 0.5f, 0.5f);
                 SKMatrix.Concat(ref _m, ref zoom, ref _startPinchM);
                 InvalidateSurface();
             }
@@ -308,7 +308,7 @@ namespace Teltenix.Moss.Controls
 
             if(LimageChargee != null)
             {
-                DrawBitmapAutoreize(LimageChargee, e.Info, e.Surface);
+                DrawBitmapAutoResize(LimageChargee, e.Info, e.Surface);
             }
             else
             {
@@ -335,9 +335,9 @@ namespace Teltenix.Moss.Controls
                 maxSize.Height = maxSize.Width / aspect;
             }
 
-            var center = GetMidX(fullRect) - maxSize.Width / 2;
-            var middle = GetMidY(fullRect) - maxSize.Height / 2;
-            return SKRect.Create(new SKPoint(center, middle), maxSize);
+            var left = GetMidX(fullRect) - maxSize.Width / 2;
+            var top = GetMidY(fullRect) - maxSize.Height / 2;
+            return SKRect.Create(new SKPoint(left, top), maxSize);
         }
 
         public float GetMidX(SKRect rect)
@@ -350,7 +350,7 @@ namespace Teltenix.Moss.Controls
             return rect.Top + rect.Height / 2;
         }
 
-        private void DrawBitmapAutoreize(SKBitmap lebitmap, SKImageInfo imageinfo, SKSurface lasurface)
+        private void DrawBitmapAutoResize(SKBitmap lebitmap, SKImageInfo imageinfo, SKSurface lasurface)
         {
             if (lebitmap != null)
             {
@@ -368,7 +368,7 @@ namespace Teltenix.Moss.Controls
                     if (imgGoodWidth > imageinfo.Width)
                     {
                         imgGoodWidth = imageinfo.Width;
-                        imgGoodHeight = (int)((float)imgGoodWidth / imgaspect);
+                        imgGoodHeight = (int)(imgGoodWidth / imgaspect);
                     }
                     else
                     {
@@ -405,8 +405,8 @@ namespace Teltenix.Moss.Controls
 
         public string TapOK
         {
-            get => (string)GetValue(TappedOK);
-            set => SetValue(TappedOK, value);
+            get => (string)GetValue(TapOKProperty);
+            set => SetValue(TapOKProperty, value);
         }
 
         public string Filename
@@ -431,8 +431,7 @@ namespace Teltenix.Moss.Controls
 
         private static async void ForceRefresh(BindableObject bindable, object oldValue, object newValue)
         {
-            // The redraw waits two seconds after the change; the shown code gives no reason for
-            // this delay.
+            // The redraw waits two seconds after the change.
             await Task.Delay(2000);
             ((ImagePreview)bindable).InvalidateSurface();
         }

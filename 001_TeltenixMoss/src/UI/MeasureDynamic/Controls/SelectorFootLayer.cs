@@ -28,19 +28,19 @@ namespace Teltenix.Moss.UI.MeasureDynamic.Controls
             // the UI thread; the switch therefore happens after SetValue returns.
             Device.BeginInvokeOnMainThread(() =>
             {
-                var stf = (SelectorFootLayer)bindable;
+                var layer = (SelectorFootLayer)bindable;
 
                 if ((bool)newValue)
                 {
-                    stf.OneFoot.IsVisible = false;
-                    stf.TwoFoot.IsVisible = true;
+                    layer.OneFoot.IsVisible = false;
+                    layer.TwoFoot.IsVisible = true;
 
                     return;
                 }
 
-                stf.OneFoot.Opacity = 1;
-                stf.OneFoot.IsVisible = true;
-                stf.TwoFoot.IsVisible = false;
+                layer.OneFoot.Opacity = 1;
+                layer.OneFoot.IsVisible = true;
+                layer.TwoFoot.IsVisible = false;
             });
         }
 
