@@ -26,8 +26,7 @@ namespace Teltenix.Moss
             var ci = CultureInfo.CurrentCulture;
             var rm = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
 
-            var translation = rm.GetString(Text, ci);
-            return translation;
+            return rm.GetString(Text, ci);
         }
     }
 
@@ -47,8 +46,7 @@ namespace Teltenix.Moss
             var ci = CultureInfo.CurrentCulture;
             var rm = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
 
-            var translation = rm.GetString(key, ci);
-            return translation;
+            return rm.GetString(key, ci);
         }
 
     }

@@ -53,19 +53,19 @@ namespace Teltenix.Moss.Helper
             {
                 using (var filestream = new SKFileStream(filepath))
                 {
-                    using var bm1 = SKBitmap.Decode(filestream);
+                    using var sourceBitmap = SKBitmap.Decode(filestream);
                     // A new GUID name per call, so repeated runs never overwrite an earlier
                     // picture.
-                    var bm2name = "Picture" + Guid.NewGuid() + ".jpg";
-                    negativeFilePath = Path.Combine(folder.Path, bm2name);
+                    var negativeFileName = "Picture" + Guid.NewGuid() + ".jpg";
+                    negativeFilePath = Path.Combine(folder.Path, negativeFileName);
                     // Pixels are read from the original and written to the copy, so changes never
                     // affect later checks.
-                    using SKBitmap negativeBitmap = bm1.Copy();
-                    for (var x = 0; x < bm1.Width; x++)
+                    using SKBitmap negativeBitmap = sourceBitmap.Copy();
+                    for (var x = 0; x < sourceBitmap.Width; x++)
                     {
-                        for (var y = 0; y < bm1.Height; y++)
+                        for (var y = 0; y < sourceBitmap.Height; y++)
                         {
-                            if (IsBlack(bm1, x, y))
+                            if (IsBlack(sourceBitmap, x, y))
                                 negativeBitmap.SetPixel(x, y, SKColors.White);
                         }
                     }
@@ -76,7 +76,7 @@ namespace Teltenix.Moss.Helper
                         // JPEG at quality 100; the format is lossy, so near-black noise may come
                         // back when re-read.
                         using var data = negativeImage.Encode(SKEncodedImageFormat.Jpeg, 100);
-                        data.SaveTo((Stream)stream);
+                        data.SaveTo(stream);
                     }
                 }              
             }
@@ -87,10 +87,10 @@ namespace Teltenix.Moss.Helper
         /// Black means all channels below 10; for example (9,9,9) turns white, but (10,0,0) does
         /// not.
         /// </summary>
-        private static bool IsBlack(SKBitmap bm2, int x, int y)
+        private static bool IsBlack(SKBitmap bitmap, int x, int y)
         {
-            SKColor wb = bm2.GetPixel(x, y);
-            return (wb == SKColors.Black || ((wb.Red < BlackValue) && (wb.Green < BlackValue) && (wb.Blue < BlackValue)));
+            SKColor color = bitmap.GetPixel(x, y);
+            return (color == SKColors.Black || ((color.Red < BlackValue) && (color.Green < BlackValue) && (color.Blue < BlackValue)));
         }
     }
 }

@@ -156,7 +156,7 @@ namespace Teltenix.Moss.Models
         /// <summary>
         /// 92% of the usable width; for example 960 gives 883.2.
         /// </summary>
-        public double SizeViewer //derniere changement 0.92
+        public double SizeViewer
         {
             get
             {

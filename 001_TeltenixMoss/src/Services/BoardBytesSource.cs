@@ -77,7 +77,7 @@ namespace Teltenix.Moss.Services
             var w2 = w * coefmultipliX;
             var h2 = h * coefmultipliY;
             var b = new byte[w2, h2];
-            int a, c, d, x, y, index;
+            int a, c, d, x, y, gray;
             // Dividing (w-1) by w2 keeps x+1 within w-1. Example: w=4, factor 2 gives ratio 0.375;
             // j=5 maps to 1.875, so x=1 and weight 0.875.
             float x_ratio = ((float)(w - 1)) / w2;
@@ -93,15 +93,15 @@ namespace Teltenix.Moss.Services
                     int a1 = pixels[x, y];
 
 
-                    a = pixels[x + 1, y] & 0xFF;
-                    c = pixels[x, y + 1] & 0xFF;
-                    d = pixels[x + 1, y + 1] & 0xFF;
+                    a = pixels[x + 1, y];
+                    c = pixels[x, y + 1];
+                    d = pixels[x + 1, y + 1];
 
                     // Yb = Ab(1-w)(1-h) + Bb(w)(1-h) + Cb(h)(1-w) + Db(wh)
-                    index = (int)(a1 * (1 - x_diff) * (1 - y_diff) + a * (x_diff) * (1 - y_diff) +
+                    gray = (int)(a1 * (1 - x_diff) * (1 - y_diff) + a * (x_diff) * (1 - y_diff) +
                                    c * (y_diff) * (1 - x_diff) + d * (x_diff * y_diff));
 
-                    b[j, i] = (byte)index;
+                    b[j, i] = (byte)gray;
                 }
             }
             return b;

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Teltenix.Moss.Models;
-using Environment = System.Environment;
-using Math = System.Math;
 
 namespace Teltenix.Moss.Services
 {
     /// <summary>
     /// Working totals live in static fields shared by every call, so every pass over them holds the
-    /// lock o. ComputeFrame resets the sums, the peak and the minimum at its start.
+    /// decode lock. ComputeFrame resets the sums, the peak and the minimum at its start.
     /// </summary>
     public class FrameService
     {
@@ -40,7 +38,7 @@ namespace Teltenix.Moss.Services
         private static double piliRight = 0;
         private const byte SeuilMin = 10;
         private const int CoefMetric = 1;
-        private static object o = new object();
+        private static object decodeLock = new object();
 
         //Créer une frame à partir d'un tableau de bytes
         public static Frame CreateFrame(byte[] bytes, int rotation = 0    /*   en degre    */, bool isrealtime =true)    //isrealtime --> onecomputed
@@ -74,10 +72,10 @@ namespace Teltenix.Moss.Services
             int nbLigne = frameresult.GetLength(0);
             int nbCol = frameresult.GetLength(1);
 
-            byte tmpvalue = 0;
+            byte rawPeak = 0;
             // The lock serializes the whole decode, calibrate and compute pass, because those
             // steps share the static fields.
-            lock (o)
+            lock (decodeLock)
             {
                 // The inner loop stops when the bytes run out. Cells outside the plate are not
                 // stored but still use up a byte, so later cells keep their place.
@@ -93,8 +91,8 @@ namespace Teltenix.Moss.Services
 
                                 var v = bytes[cpt];
                                 frame.Data[i, j] = v;
-                                if (v > tmpvalue)
-                                    tmpvalue = v;
+                                if (v > rawPeak)
+                                    rawPeak = v;
                             }
                             else
                             {
@@ -118,7 +116,7 @@ namespace Teltenix.Moss.Services
                 }
                 else
                 {
-                    frame.MaxValue = tmpvalue;
+                    frame.MaxValue = rawPeak;
                 }
             }
 
@@ -244,7 +242,7 @@ namespace Teltenix.Moss.Services
                             if (x <= separationCentre)
                             {
                                 if (f.MaxLeft < v)
-                                    f.MaxLeft = (byte)v;
+                                    f.MaxLeft = v;
                                 piliLeft += v * y;
                                 piciLeft += v * x;
                                 sommeLeft += v;
@@ -254,7 +252,7 @@ namespace Teltenix.Moss.Services
                             else
                             {
                                 if (f.MaxRight < v)
-                                    f.MaxRight = (byte)v;
+                                    f.MaxRight = v;
                                 piliRight += v * y;
                                 piciRight += v * x;
                                 sommeRight += v;
@@ -289,7 +287,7 @@ namespace Teltenix.Moss.Services
                 {
                     f.Surface = Convert.ToInt32(Math.Round(surfaceM2));
                     f.Average = weight * 1000 / (surfaceM2);
-                    f.AverageGraph = (int)(somme / (surface));
+                    f.AverageGraph = somme / surface;
                 }
             }
 
@@ -340,8 +338,8 @@ namespace Teltenix.Moss.Services
 
             int RmaxForce = 0;
 
-            int minVal = 255;
-            int maxVal2 = 0;
+            int minAverageGraph = 255;
+            int maxAverageGraph = 0;
 
 
             foreach (Frame f in frames)
@@ -350,7 +348,7 @@ namespace Teltenix.Moss.Services
 
 
             // The same lock as CreateFrame, since live frames may be decoded meanwhile.
-            lock (o)
+            lock (decodeLock)
                 for (int i = 0; i < frames.Count; i++)
                 {
                     // Entries in the caller's list are replaced by their calibrated and computed
@@ -373,10 +371,10 @@ namespace Teltenix.Moss.Services
             {
                 if (maxForce > 0)
                 {
-                    if (f.AverageGraph < minVal)
-                        minVal = f.AverageGraph;
-                    if (f.AverageGraph > maxVal2)
-                        maxVal2 = f.AverageGraph;
+                    if (f.AverageGraph < minAverageGraph)
+                        minAverageGraph = f.AverageGraph;
+                    if (f.AverageGraph > maxAverageGraph)
+                        maxAverageGraph = f.AverageGraph;
 
                     // Scales each frame by its load relative to the heaviest frame. Example: somme
                     // 500 against maxForce 1000 halves Average.
@@ -403,7 +401,7 @@ namespace Teltenix.Moss.Services
             }
             // The summary is computed on that per-cell peak grid, then scaled the same way as the
             // single frames.
-            lock (o)
+            lock (decodeLock)
                 ffinal = FrameService.ComputeFrame(ffinal);
 
             if (maxForce > 0)
@@ -411,8 +409,8 @@ namespace Teltenix.Moss.Services
                 ffinal.Average = Math.Round((ffinal.Average * ffinal.somme) / maxForce);
                 ffinal.MaxLpress = Convert.ToInt32(Math.Round((double)ffinal.MaxLpress * ffinal.somme / maxForce));
                 ffinal.MaxRpress = Convert.ToInt32(Math.Round((double)ffinal.MaxRpress * ffinal.somme / maxForce));
-                ffinal.MaxAverageGraph = maxVal2;
-                ffinal.MinAverageGraph = minVal;
+                ffinal.MaxAverageGraph = maxAverageGraph;
+                ffinal.MinAverageGraph = minAverageGraph;
 
             }
 

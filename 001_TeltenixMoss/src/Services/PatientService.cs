@@ -268,12 +268,12 @@ namespace Teltenix.Moss.Services
 
 			// recupeère toutes les mesures de tous les malades.
 
-			for (int lepatient = 0; lepatient < patients.Count;lepatient++)
+			for (int i = 0; i < patients.Count;i++)
 			{
-				var leper = patients[lepatient];
-				if (leper.Measures != null)
+				var patient = patients[i];
+				if (patient.Measures != null)
 				{
-					foreach (var measure in leper.Measures)
+					foreach (var measure in patient.Measures)
 					{
 						var captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(measure.Id.ToString(), StorageNameConst.Captures);
 

@@ -40,8 +40,8 @@ namespace Teltenix.Moss.Services
 				// Serializes writes so two saves cannot write to the same file at once.
 				await semaLock.WaitAsync();
 
-				var smthTextValue = JsonConvert.SerializeObject(value);
-				resultat = await Save(smthTextValue, fileName, subFolderName);
+				var json = JsonConvert.SerializeObject(value);
+				resultat = await Save(json, fileName, subFolderName);
 			}
 			finally { semaLock.Release(); }
 
@@ -50,11 +50,11 @@ namespace Teltenix.Moss.Services
 
 		public async Task<T> LoadObject<T>(string fileName, string subFolderName = null) 
 		{
-			var backwardsValue = await Load(fileName, subFolderName);
+			var json = await Load(fileName, subFolderName);
 			// Missing files and read errors both reach here as empty text, giving default(T),
 			// which is null for lists.
-			if (!string.IsNullOrWhiteSpace(backwardsValue))
-				return JsonConvert.DeserializeObject<T>(backwardsValue);
+			if (!string.IsNullOrWhiteSpace(json))
+				return JsonConvert.DeserializeObject<T>(json);
 			return default(T);
 		}
 
