@@ -158,10 +158,10 @@ namespace Teltenix.Moss.UI.MeasureCarousel
 
                 if (modereglage)
                 {
-                    string newssif = DependencyService.Get<IConnectivityService>().GetSSID();
-                    if (newssif != "")
+                    string newSsid = DependencyService.Get<IConnectivityService>().GetSSID();
+                    if (newSsid != "")
                     {
-                        App.CurrentContext.CurrentPlateSettings.PrintSSID = newssif;
+                        App.CurrentContext.CurrentPlateSettings.PrintSSID = newSsid;
                         await DependencyService.Get<StorageService>().SaveObject(App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings);
                         AskChoiceWifi = false;
                         EcranBoutonWifi = false;
@@ -273,16 +273,16 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         /// </summary>
         public override void OnAppearing()
         {
-            AsyncRun((Action)(() => { this.LoadAsync(); }));
+            AsyncRun(() => { this.LoadAsync(); });
             MessagingCenter.Subscribe<ViewModelExtended>(this, GenericMsg.MeasureChanged, this.MeasureChanged);
             if (Measures != null) {
-				foreach(object az in Measures) {
-				    if(az.GetType()==typeof(AnalyseStaticViewModel)) {
-					    ((AnalyseStaticViewModel)az).PrintAsked = false;
-				    } else if(az.GetType()==typeof(AnalyseDynamicViewModel)) {
-					    ((AnalyseDynamicViewModel)az).PrintAsked = false;
-				    } else if(az.GetType()==typeof(AnalysePosturoViewModel)) {
-					    ((AnalysePosturoViewModel)az).PrintAsked = false;
+				foreach(object page in Measures) {
+				    if(page.GetType()==typeof(AnalyseStaticViewModel)) {
+					    ((AnalyseStaticViewModel)page).PrintAsked = false;
+				    } else if(page.GetType()==typeof(AnalyseDynamicViewModel)) {
+					    ((AnalyseDynamicViewModel)page).PrintAsked = false;
+				    } else if(page.GetType()==typeof(AnalysePosturoViewModel)) {
+					    ((AnalysePosturoViewModel)page).PrintAsked = false;
 				    }
 				}
 			}
@@ -300,18 +300,18 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         public override void OnDisappearing()
         {
             MessagingCenter.Unsubscribe<ViewModelExtended>(this, GenericMsg.MeasureChanged);
-            foreach (object az in Measures) { 
-                if (az.GetType()==typeof(AnalyseStaticViewModel)) { 
-                    if (!((AnalyseStaticViewModel)az).PrintAsked) { 
-                        ((AnalyseStaticViewModel)az).ActiverMessagereceiver(false); 
+            foreach (object page in Measures) { 
+                if (page.GetType()==typeof(AnalyseStaticViewModel)) { 
+                    if (!((AnalyseStaticViewModel)page).PrintAsked) { 
+                        ((AnalyseStaticViewModel)page).ActiverMessagereceiver(false); 
                     } 
-                } else if (az.GetType()==typeof(AnalyseDynamicViewModel)) { 
-                    if (!((AnalyseDynamicViewModel)az).PrintAsked) { 
-                        ((AnalyseDynamicViewModel)az).ActiverMessagereceiver(false); 
+                } else if (page.GetType()==typeof(AnalyseDynamicViewModel)) { 
+                    if (!((AnalyseDynamicViewModel)page).PrintAsked) { 
+                        ((AnalyseDynamicViewModel)page).ActiverMessagereceiver(false); 
                     } 
-                } else if (az.GetType()==typeof(AnalysePosturoViewModel)) { 
-                    if (!((AnalysePosturoViewModel)az).PrintAsked) { 
-                        ((AnalysePosturoViewModel)az).ActiverMessagereceiver(false); 
+                } else if (page.GetType()==typeof(AnalysePosturoViewModel)) { 
+                    if (!((AnalysePosturoViewModel)page).PrintAsked) { 
+                        ((AnalysePosturoViewModel)page).ActiverMessagereceiver(false); 
                     }
                 } 
             } 
@@ -352,8 +352,8 @@ namespace Teltenix.Moss.UI.MeasureCarousel
             _measures = new List<object>();
             // A patient with no measures leaves this screen for the patient detail page.
             if (Patient?.Measures.Count==0) {
-                PatientDetailViewModel vm4 = new PatientDetailViewModel(); 
-                await DependencyService.Get<NavigationService>().Push(vm4, NavigationOptions.Default); 
+                PatientDetailViewModel patientDetailViewModel = new PatientDetailViewModel(); 
+                await DependencyService.Get<NavigationService>().Push(patientDetailViewModel, NavigationOptions.Default); 
             } else { 
 			    // Going through the Position setter here also updates CurrentMeasure and the
 			    // animations.
@@ -361,8 +361,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                     Position = Patient.Measures.Count - 1; 
                 } 
                 var m = Patient?.Measures[Position]; 
-                var measure = m; 
-			    measure.Captures = await DependencyService.Get<StorageService>(). 
+			    m.Captures = await DependencyService.Get<StorageService>(). 
 						LoadObject<List<Capture>>(m.Id.ToString(), StorageNameConst.Captures); 
 			    if (m.Type==MeasureType.Static) { 
 					Measures.Add(new AnalyseStaticViewModel(m,false,false));
@@ -389,8 +388,8 @@ namespace Teltenix.Moss.UI.MeasureCarousel
                 // Set before the background task starts, so LoadAsync calls made meanwhile return
                 // early instead of rebuilding the list.
                 PreChargement = true; 
-                Task oo = new Task(() => ChargerToutesMesures());  
-                oo.Start(); 
+                Task loadAllTask = new Task(() => ChargerToutesMesures());  
+                loadAllTask.Start(); 
             } 
         }
         /// <summary>
@@ -399,25 +398,24 @@ namespace Teltenix.Moss.UI.MeasureCarousel
         /// </summary>
         private async void ChargerToutesMesures()
         {
-            var ii = new List<object>();
-            for (int uu = 0; uu < Patient?.Measures.Count; uu++)
+            var pages = new List<object>();
+            for (int i = 0; i < Patient?.Measures.Count; i++)
             {
-                var m2 = Patient?.Measures[uu];
-                var measure2 = m2;
-                measure2.Captures = await DependencyService.Get<StorageService>().
+                var m2 = Patient?.Measures[i];
+                m2.Captures = await DependencyService.Get<StorageService>().
                          LoadObject<List<Capture>>(m2.Id.ToString(), StorageNameConst.Captures);
                 if (m2.Type == MeasureType.Static)
                 {
-                    ii.Add(new AnalyseStaticViewModel(m2, true, true));
+                    pages.Add(new AnalyseStaticViewModel(m2, true, true));
 
                 }
                 else if (m2.Type == MeasureType.Dynamic)
                 {
-                    ii.Add(new AnalyseDynamicViewModel(m2, true));
+                    pages.Add(new AnalyseDynamicViewModel(m2, true));
                 }
                 else if (m2.Type == MeasureType.Posturo)
                 {
-                    ii.Add(new AnalysePosturoViewModel(m2, true, true));
+                    pages.Add(new AnalysePosturoViewModel(m2, true, true));
                 }
             }
             // Turns off the message receiver of the temporary single page built by LoadAsync
@@ -436,7 +434,7 @@ namespace Teltenix.Moss.UI.MeasureCarousel
             }
             Device.BeginInvokeOnMainThread(() =>
             {
-                Measures = ii;
+                Measures = pages;
                 Position = PositionGlob;
                 RaisePropertyChanged(() => Measures);
                 IsLoaded = true;

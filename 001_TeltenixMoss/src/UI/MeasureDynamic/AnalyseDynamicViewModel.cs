@@ -106,7 +106,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
                 if (ShowLeftFoot && !ShowRightFoot)
                     return ImageSource.FromFile("foot_left_selected");
                 else
-                    return ImageSource.FromFile("foot_left"); ;
+                    return ImageSource.FromFile("foot_left");
             }
         }
         public ImageSource ImageFootRight
@@ -116,7 +116,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
                 if (ShowRightFoot && !ShowLeftFoot)
                     return ImageSource.FromFile("foot_right_selected");
                 else
-                    return ImageSource.FromFile("foot_right"); ;
+                    return ImageSource.FromFile("foot_right");
             }
         }
         public BoardBytesSource BoardSourceRight
@@ -514,13 +514,13 @@ namespace Teltenix.Moss.UI.MeasureDynamic
 
         private bool ReadInitiateNewCommand(Command lacommand)
         {
-            bool btemp = true;
+            bool canExecute = true;
             // Commands other than Print and Delete can always run.
             if (lacommand.Equals(PrintCmd))
-                btemp = canDoCommandPrint;
+                canExecute = canDoCommandPrint;
             if (lacommand.Equals(DeleteCmd))
-                btemp = canDoCommandDelete;
-            return btemp;
+                canExecute = canDoCommandDelete;
+            return canExecute;
         }
 
         private void WriteInitiateNewCommand(bool value, Command lacommand)
@@ -676,9 +676,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
         {
             // Replaces Captures on the same Measure instance, so any holder of that object sees
             // the loaded list.
-            var temp = _measure;
-            temp.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(_measure.Id.ToString(), StorageNameConst.Captures);
-            _measure = temp;
+            _measure.Captures = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(_measure.Id.ToString(), StorageNameConst.Captures);
             RaisePropertyChanged(() => BoardSourceLeft);
             RaisePropertyChanged(() => BoardSourceRight);
             RaisePropertyChanged(() => MinValue);

@@ -706,8 +706,7 @@ namespace Teltenix.Moss.UI.MeasureDynamic
             {
                 if (BoardSource?.Frames != null)
                 {
-                    int max = 0;
-                    max = BoardSource.Frames.Count;
+                    int max = BoardSource.Frames.Count;
                     
                     // Loops the replay. For example, with 5 frames the position goes 0 to 4, then
                     // back to 1, so frame 0 is shown only on the first pass.

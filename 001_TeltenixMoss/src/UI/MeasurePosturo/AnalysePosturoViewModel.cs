@@ -194,10 +194,10 @@ namespace Teltenix.Moss.UI.MeasurePosturo
                 // One-shot subscription: the handler unregisters itself on the first photo it
                 // receives.
                 Messenger.Default.Register<SendPhotoMsgFromPopup>(this, SendPhotoMsgReceived);
-                ModalPhotoViewModel pptVM = new ModalPhotoViewModel(this.Measure.Id);
+                ModalPhotoViewModel photoViewModel = new ModalPhotoViewModel(this.Measure.Id);
                 NavigationService navigationService = DependencyService.Get<NavigationService>();
 
-                await navigationService.PushModal(pptVM, true);
+                await navigationService.PushModal(photoViewModel, true);
             }
             WriteInitiateNewCommand(true, OpenCameraCmd);
         }
@@ -401,11 +401,9 @@ namespace Teltenix.Moss.UI.MeasurePosturo
         /// </summary>
         private async void LoadCaptures()
         {
-            var res = _measure;
-            var caps =
+            _measure.Captures =
                 await DependencyService.Get<StorageService>()
                     .LoadObject<List<Capture>>(_measure.Id.ToString(), StorageNameConst.Captures);
-            res.Captures = caps;
 
             RaisePropertyChanged(() => BoardSource);
             RaisePropertyChanged(() => Measure);

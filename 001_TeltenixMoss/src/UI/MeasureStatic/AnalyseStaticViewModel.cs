@@ -436,7 +436,7 @@ namespace Teltenix.Moss.UI.MeasureStatic
 				{"SurfaceLeft", "S : " + Frame.SurfaceLeft +" cm²"},
 				{"MaxLeft", "P.Max : " +Frame.MaxLpress +" g/cm²"},
 				{"AverageLeft", "P.Moy : " + Frame.AverageLeft +" g/cm²"},
-				{"RatioWeightLeft", "Rep : " + Frame.RatioWeightLeft +"" + " %"},
+				{"RatioWeightLeft", "Rep : " + Frame.RatioWeightLeft + " %"},
 				{"SurfaceRight", "S : " + Frame.SurfaceRight +" cm²"},
 				{"MaxRight", "P.Max : " + Frame.MaxRpress + " g/cm²"},
 				{"AverageRight", "P.Moy : " +Frame.AverageRight + " g/cm²"},

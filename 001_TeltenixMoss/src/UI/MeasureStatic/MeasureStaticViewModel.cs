@@ -323,12 +323,12 @@ namespace Teltenix.Moss.UI.MeasureStatic
                     }
                     else
                     {
-                       var nomeuble = DependencyService.Get<IConnectivityService>().GetSSID(false);
+                       var ssid = DependencyService.Get<IConnectivityService>().GetSSID(false);
                         //pour etre sur que SSID est bien saississable dans original
-                        if (nomeuble.Split(new string[] { "_SVR_" }, StringSplitOptions.None).Count() == 2)
+                        if (ssid.Split(new string[] { "_SVR_" }, StringSplitOptions.None).Count() == 2)
                         {
 
-                           App.CurrentContext.CurrentPlateSettings.PlateWifiSSID = nomeuble;
+                           App.CurrentContext.CurrentPlateSettings.PlateWifiSSID = ssid;
                             await DependencyService.Get<StorageService>().SaveObject(
                             App.CurrentContext.CurrentPlateSettings, StorageNameConst.PlateSettings,null);
                             modereglage = false;

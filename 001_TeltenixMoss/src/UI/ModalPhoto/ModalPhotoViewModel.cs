@@ -71,11 +71,8 @@ namespace Teltenix.Moss.UI.ModalPhoto
                     photoalreadyasked = true;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.InnerException?.ToString();
-                ex.Message.ToString();
-                ex.Message.ToString();
             }
         }
 

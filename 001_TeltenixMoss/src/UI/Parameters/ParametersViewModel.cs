@@ -7,9 +7,6 @@ using System;
 
 using Xamarin.Forms;
 
-using Teltenix.Moss.Services;
-using Teltenix.Moss.Models;
-
 namespace Teltenix.Moss.UI.Parameters
 {
     /// <summary>

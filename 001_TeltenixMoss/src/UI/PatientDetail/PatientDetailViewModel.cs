@@ -25,7 +25,7 @@ namespace Teltenix.Moss.UI.PatientDetail
             this.CreateStaticCmd = new Command(this.CreateStatic);
             this.CreateDynamicCmd = new Command(this.CreateDynamic);
             this.CreatePosturoCmd = new Command(this.CreatePosturo);
-            this.GoToMeasureCmd = new Command(this.BindingContextGoToMeasure);
+            this.GoToMeasureCmd = new Command(this.GoToMeasure);
             this.DeleteCmd = new Command(this.Delete);
             this.DeleteMeasureCmd = new Command(this.DeleteMeasure);
             // Values of zero or less leave the field empty instead of showing "0".
@@ -260,8 +260,7 @@ namespace Teltenix.Moss.UI.PatientDetail
 
         private async void DeleteMeasure(object obj)
         {
-            Measure measure;
-            if ((measure = obj as Measure)!=null)
+            if (obj is Measure measure)
             {
                 var result = await Application.Current.MainPage.DisplayAlert(Traduction.Traduire("del"), Traduction.Traduire("deldefinmeas") + measure.Date.ToString("dd MMM HH:mm"), Traduction.Traduire("yes"), Traduction.Traduire("no"));
                 if (result)
@@ -313,7 +312,7 @@ namespace Teltenix.Moss.UI.PatientDetail
             }
         }
 
-        private void BindingContextGoToMeasure(object obj)
+        private void GoToMeasure(object obj)
         {
             this.SelectedMeasure = obj as Measure;
         }

@@ -222,8 +222,8 @@ namespace Teltenix.Moss.UI.Patients
         {
             if (App.CurrentContext.CurrentUser == null || !App.CurrentContext.CurrentUser.Logged)
             {
-                User _user = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User, null);
-                if (_user == null)
+                User user = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User, null);
+                if (user == null)
                 {
                     // With no stored user the list is cleared and marked as loaded, so the
                     // empty-list state shows behind the registration page. Both are bound, so
@@ -239,9 +239,9 @@ namespace Teltenix.Moss.UI.Patients
                 {
                     // With auto-login the stored user becomes the current user without opening the
                     // login page.
-                    if (_user.AutoLogin)
+                    if (user.AutoLogin)
                     {
-                        App.CurrentContext.CurrentUser = _user;
+                        App.CurrentContext.CurrentUser = user;
                         App.CurrentContext.CurrentUser.Logged = true;
                     }
                     else
@@ -268,10 +268,10 @@ namespace Teltenix.Moss.UI.Patients
             {
                 // Saved plate settings are loaded once and kept in the context. A new instance is
                 // used when nothing is stored.
-                PlateSettings mabenne = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>(StorageNameConst.PlateSettings, null);
-                if (mabenne != null)
+                PlateSettings plateSettings = await DependencyService.Get<StorageService>().LoadObject<PlateSettings>(StorageNameConst.PlateSettings, null);
+                if (plateSettings != null)
                 {
-                    App.CurrentContext.CurrentPlateSettings = mabenne;
+                    App.CurrentContext.CurrentPlateSettings = plateSettings;
                 }
                 else
                 {

@@ -25,15 +25,15 @@ namespace Teltenix.Moss.UI.SplashScreen
             {
                 App.CurrentContext.CurrentPlateSettings = new PlateSettings();
             }
-            User _user = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User, null);
+            User user = await DependencyService.Get<StorageService>().LoadObject<User>(StorageNameConst.User, null);
 
-            if (_user == null)
+            if (user == null)
             {
                 await DependencyService.Get<NavigationService>().Push<LoginViewModel>(NavigationOptions.NavigationRoot);
             }
             else
             {
-                App.CurrentContext.CurrentUser = _user;
+                App.CurrentContext.CurrentUser = user;
                 await DependencyService.Get<NavigationService>().Push<PatientsViewModel>(NavigationOptions.NavigationRoot);
             }
         }

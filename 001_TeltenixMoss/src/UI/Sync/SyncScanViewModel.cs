@@ -186,14 +186,13 @@ namespace Teltenix.Moss.UI.Sync
             {
                 try
                 {
-                    var x = await DependencyService.Get<PatientService>().GetPatients();
-                    List<Patient> patients = x.Where(p => p.Measures != null && p.Measures.Count > 0).ToList();
+                    var allPatients = await DependencyService.Get<PatientService>().GetPatients();
+                    List<Patient> patients = allPatients.Where(p => p.Measures != null && p.Measures.Count > 0).ToList();
                     for (int indexpatient = 0; indexpatient < patients.Count(); indexpatient++)
                     {
                         for (int indexmeasure = 0; indexmeasure < patients[indexpatient].Measures.Count(); indexmeasure++)
                         {
-                            List<Capture> capturedatas = new List<Capture> { };
-                            capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), StorageNameConst.Captures);
+                            List<Capture> capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), StorageNameConst.Captures);
                             patients[indexpatient].Measures[indexmeasure].CapturesDTO = new List<CaptureDTO> { };
                             foreach (Capture c in capturedatas)
                             {
@@ -287,14 +286,13 @@ namespace Teltenix.Moss.UI.Sync
             Text = Traduction.Traduire("waitSynchro");
             try
             {
-                var x = await DependencyService.Get<PatientService>().GetPatients();
-                List<Patient> patients = x.Where(p => p.Measures != null && p.Measures.Count > 0).ToList();
+                var allPatients = await DependencyService.Get<PatientService>().GetPatients();
+                List<Patient> patients = allPatients.Where(p => p.Measures != null && p.Measures.Count > 0).ToList();
                 for (int indexpatient = 0; indexpatient < patients.Count(); indexpatient++)
                 {
                     for (int indexmeasure = 0; indexmeasure < patients[indexpatient].Measures.Count(); indexmeasure++)
                     {
-                        List<Capture> capturedatas = new List<Capture> { };
-                        capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), StorageNameConst.Captures);
+                        List<Capture> capturedatas = await DependencyService.Get<StorageService>().LoadObject<List<Capture>>(patients[indexpatient].Measures[indexmeasure].Id.ToString(), StorageNameConst.Captures);
                         patients[indexpatient].Measures[indexmeasure].CapturesDTO = new List<CaptureDTO> { };
                         foreach (Capture c in capturedatas)
                         {
