@@ -134,13 +134,16 @@ namespace Teltenix.Moss.Tests
             var (_, vm) = await app.Shown<PatientsView, PatientsViewModel>();
             await app.Until(() => vm.HasPatient, what: "list loaded");
             await app.Main(() => vm.GoToPatientCmd.Execute(vm.Patients[0]));
-            var (_, dvm) = await app.Shown<PatientDetailView, PatientDetailViewModel>();
+            var (page, dvm) = await app.Shown<PatientDetailView, PatientDetailViewModel>();
             await app.Until(() => dvm.HasAlreadyMeasure, what: "measures listed");
             var threads = new System.Collections.Concurrent.ConcurrentQueue<bool>();
             dvm.PropertyChanged += (s, e) => { if (e.PropertyName is nameof(dvm.Measures) or nameof(dvm.HasAlreadyMeasure) or nameof(dvm.HasNoMeasure)) threads.Enqueue(AndroidHost.IsMainThread); };
 
             await app.Main(() => dvm.DeleteMeasureCmd.Execute(dvm.Measures[0]));
             await app.Until(() => dvm.Measures?.Count == 1 && dvm.HasAlreadyMeasure, what: "measure deleted");
+            // What the page shows: the frame bound to HasAlreadyMeasure, listing the measure left.
+            var list = page.FindByName<Repeater>("lstMeasures");
+            await app.Until(() => ((View)list.Parent.Parent).IsVisible && list.Children.Count == 1, what: "measure left listed");
             Assert.Equal(ann.Measures[1].Id, (await Stored(app))[0].Measures.Single().Id);
             Assert.NotEmpty(threads);
             Assert.All(threads, Assert.True);

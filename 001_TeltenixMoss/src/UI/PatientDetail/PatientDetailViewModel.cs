@@ -220,12 +220,12 @@ namespace Teltenix.Moss.UI.PatientDetail
         private void Load()
         {
             // IsLoaded is false while Measures is replaced, so HasAlreadyMeasure and HasNoMeasure
-            // both read false until loading ends.
+            // both read false until loading ends; they are raised once it has.
             this.IsLoaded = false;
             this.Measures = App.CurrentContext.CurrentPatient?.Measures;
+            this.IsLoaded = true;
             this.RaisePropertyChanged(() => this.HasAlreadyMeasure);
             this.RaisePropertyChanged(() => this.HasNoMeasure);
-            this.IsLoaded = true;
         }
 
         /// <summary>
