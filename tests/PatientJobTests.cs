@@ -140,10 +140,9 @@ namespace Teltenix.Moss.Tests
             dvm.PropertyChanged += (s, e) => { if (e.PropertyName is nameof(dvm.Measures) or nameof(dvm.HasAlreadyMeasure) or nameof(dvm.HasNoMeasure)) threads.Enqueue(AndroidHost.IsMainThread); };
 
             await app.Main(() => dvm.DeleteMeasureCmd.Execute(dvm.Measures[0]));
-            await app.Until(() => dvm.Measures?.Count == 1 && dvm.HasAlreadyMeasure, what: "measure deleted");
             // What the page shows: the frame bound to HasAlreadyMeasure, listing the measure left.
             var list = page.FindByName<Repeater>("lstMeasures");
-            await app.Until(() => ((View)list.Parent.Parent).IsVisible && list.Children.Count == 1, what: "measure left listed");
+            await app.Until(() => dvm.Measures?.Count == 1 && ((View)list.Parent.Parent).IsVisible && list.Children.Count == 1, what: "measure deleted, the one left listed");
             Assert.Equal(ann.Measures[1].Id, (await Stored(app))[0].Measures.Single().Id);
             Assert.NotEmpty(threads);
             Assert.All(threads, Assert.True);

@@ -269,8 +269,8 @@ namespace Teltenix.Moss.UI.PatientDetail
                     this.RaisePropertyChanged(() => this.IsLoaded);
 
                     // The loading and deletion run on a separate task so the dialog callback
-                    // returns at once; the reload and IsLoaded then run on the main thread because
-                    // they drive bound UI.
+                    // returns at once; the reload, which sets IsLoaded back, then runs on the main
+                    // thread because it drives bound UI.
                     new System.Threading.Tasks.Task(async () =>
                     {
                         // The captures are loaded from storage into the measure before deletion,
@@ -283,8 +283,6 @@ namespace Teltenix.Moss.UI.PatientDetail
                             // Reload after deletion so Measures and the two visibility flags reflect
                             // the remaining measures.
                             this.Load();
-                            this.IsLoaded = true;
-                            this.RaisePropertyChanged(() => this.IsLoaded);
                         });
                     }).Start();
                 }
